@@ -80,7 +80,7 @@ public partial class MasterPage: System.Web.UI.MasterPage
 
         // This turns the request path into the "~/..." form used by the menu's ref attributes. For
         // example, app "/portal" and path "/portal/Users.aspx" give "~/Users.aspx".
-        strPageName = Request.ServerVariables["PATH_INFO"];
+        strPageName = Request.Path;
         if (strPageName.StartsWith(appVirtualPath))
         {
             strPageName = strPageName.Remove(0, appVirtualPath.Length);

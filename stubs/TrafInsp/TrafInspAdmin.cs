@@ -1,0 +1,220 @@
+// Stand-in for the gateway service (TrafInsp). It keeps the gateway's database in one SQLite file:
+// the environment variable TRAFINSP_DB names it, else the appSettings key "TrafInsp.Database"
+// ("~/..." is mapped to the web application's folder). A missing file is created from schema.sql
+// and seed.sql, which are built into this assembly.
+// DBQuery2 runs the SQL on that database and answers <Root><Row Col="value" .../></Root>; null
+// columns are left out, and a column named "_GUID_GUID" is answered as "GUID".
+// SQL functions of the gateway's database, registered here:
+//   StrToGUID(s) = upper(s), GUIDs are kept as upper-case text in braces.
+// The client addresses at which the gateway has authorized a user are kept in the table
+// Authorizations; the settings (ServerName, ServerID) in the table Settings.
+using System;
+using System.Configuration;
+using System.Globalization;
+using System.IO;
+using System.Text;
+using System.Web.Hosting;
+using System.Xml;
+using Mono.Data.Sqlite;
+
+namespace TrafInsp
+{
+    public class TrafInspAdmin : ITrafInspAdmin
+    {
+        private static readonly object createLock = new object();
+        private static bool functionsRegistered;
+        private readonly string dbPath;
+        private int timeout = 30;
+
+        public TrafInspAdmin()
+        {
+            string path = Environment.GetEnvironmentVariable("TRAFINSP_DB");
+            if (String.IsNullOrEmpty(path))
+                path = ConfigurationManager.AppSettings["TrafInsp.Database"];
+            if (path.StartsWith("~"))
+                path = HostingEnvironment.MapPath(path);
+            dbPath = path;
+        }
+
+        private SqliteConnection Open()
+        {
+            lock (createLock)
+            {
+                if (!functionsRegistered)
+                {
+                    SqliteFunction.RegisterFunction(typeof(StrToGUIDFunction));
+                    functionsRegistered = true;
+                }
+                bool create = !File.Exists(dbPath);
+                SqliteConnection conn = new SqliteConnection("Data Source=" + dbPath + ";Version=3");
+                conn.Open();
+                if (create)
+                {
+                    Execute(conn, ReadScript("schema.sql"));
+                    Execute(conn, ReadScript("seed.sql"));
+                }
+                return conn;
+            }
+        }
+
+        private static string ReadScript(string name)
+        {
+            using (StreamReader reader = new StreamReader(typeof(TrafInspAdmin).Assembly.GetManifestResourceStream(name)))
+            {
+                return reader.ReadToEnd();
+            }
+        }
+
+        private static void Execute(SqliteConnection conn, string sql)
+        {
+            using (SqliteCommand cmd = new SqliteCommand(sql, conn))
+            {
+                cmd.ExecuteNonQuery();
+            }
+        }
+
+        private object Scalar(string sql, string parameter)
+        {
+            using (SqliteConnection conn = Open())
+            using (SqliteCommand cmd = new SqliteCommand(sql, conn))
+            {
+                cmd.Parameters.Add(new SqliteParameter("@p", parameter));
+                return cmd.ExecuteScalar();
+            }
+        }
+
+        #region ITrafInspAdmin
+
+        public string DBQuery2(APIDBType dbType, string sql, int maximumRows, int startRowIndex, int priority,
+            out bool cancelled, out bool timedout, out int rows)
+        {
+            cancelled = false;
+            timedout = false;
+            rows = 0;
+            StringBuilder sb = new StringBuilder();
+            using (SqliteConnection conn = Open())
+            using (SqliteCommand cmd = new SqliteCommand(sql, conn))
+            {
+                cmd.CommandTimeout = timeout;
+                using (SqliteDataReader reader = cmd.ExecuteReader())
+                using (XmlWriter writer = XmlWriter.Create(sb, new XmlWriterSettings { OmitXmlDeclaration = true }))
+                {
+                    writer.WriteStartElement("Root");
+                    for (int skipped = 0; skipped < startRowIndex && reader.Read(); skipped++)
+                    {
+                    }
+                    while ((maximumRows <= 0 || rows < maximumRows) && reader.Read())
+                    {
+                        writer.WriteStartElement("Row");
+                        for (int i = 0; i < reader.FieldCount; i++)
+                        {
+                            if (reader.IsDBNull(i))
+                                continue;
+                            string name = reader.GetName(i) == "_GUID_GUID" ? "GUID" : reader.GetName(i);
+                            writer.WriteAttributeString(XmlConvert.EncodeLocalName(name),
+                                Convert.ToString(reader.GetValue(i), CultureInfo.InvariantCulture));
+                        }
+                        writer.WriteEndElement();
+                        rows++;
+                    }
+                    writer.WriteEndElement();
+                }
+            }
+            return rows == 0 ? String.Empty : sb.ToString();
+        }
+
+        public void DBSetTimeout(int timeout)
+        {
+            this.timeout = timeout;
+        }
+
+        public APIDBExtType GetExtDBType()
+        {
+            return APIDBExtType.DBExtType_Noext;
+        }
+
+        public void GetDBInfo(out bool extDB, out object startDB, out object endDB)
+        {
+            extDB = false;
+            startDB = null;
+            endDB = null;
+        }
+
+        public string IDNToUnicode(string host)
+        {
+            try
+            {
+                return new IdnMapping().GetUnicode(host);
+            }
+            catch (ArgumentException)
+            {
+                return host;
+            }
+        }
+
+        public string GetServerName()
+        {
+            return Convert.ToString(Scalar("select Value from Settings where Name = @p", "ServerName"));
+        }
+
+        public int GetServerID()
+        {
+            return Convert.ToInt32(Scalar("select Value from Settings where Name = @p", "ServerID"));
+        }
+
+        public IPermissions GetAuthorizedUser(string address)
+        {
+            using (SqliteConnection conn = Open())
+            using (SqliteCommand cmd = new SqliteCommand(
+                "select UserGUID, PermLevel from Authorizations where Address = @p", conn))
+            {
+                cmd.Parameters.Add(new SqliteParameter("@p", address));
+                using (SqliteDataReader reader = cmd.ExecuteReader())
+                {
+                    if (!reader.Read())
+                        return null;
+                    return new Permissions(reader.IsDBNull(0) ? String.Empty : reader.GetString(0),
+                        (APIPermLevel)reader.GetInt32(1));
+                }
+            }
+        }
+
+        public void Logoff(string address)
+        {
+            Scalar("delete from Authorizations where Address = @p", address);
+        }
+
+        #endregion
+
+        private class Permissions : IPermissions
+        {
+            private readonly string userGuid;
+            private readonly APIPermLevel permLevel;
+
+            public Permissions(string userGuid, APIPermLevel permLevel)
+            {
+                this.userGuid = userGuid;
+                this.permLevel = permLevel;
+            }
+
+            public string TIUserGUID()
+            {
+                return userGuid;
+            }
+
+            public APIPermLevel PermLevel()
+            {
+                return permLevel;
+            }
+        }
+
+        [SqliteFunction(Name = "StrToGUID", Arguments = 1, FuncType = FunctionType.Scalar)]
+        private class StrToGUIDFunction : SqliteFunction
+        {
+            public override object Invoke(object[] args)
+            {
+                return args[0] == null || args[0] is DBNull ? args[0] : Convert.ToString(args[0]).ToUpperInvariant();
+            }
+        }
+    }
+}

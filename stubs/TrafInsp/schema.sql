@@ -1,0 +1,5 @@
+-- Stand-in gateway database: the tables and columns that the portal's SQL names.
+create table Settings (Name text primary key, Value text);
+create table Authorizations (Address text primary key, UserGUID text, PermLevel integer not null);
+create table UsersAndGroups (GUID text primary key, DisplayName text, UserName text, OwnerGroup text,
+    IsGroup integer default 0, IsAccGroup integer default 0, ServerID integer default 0);
