@@ -58,8 +58,13 @@ namespace TrafInsp
             return IsAuth && !String.IsNullOrEmpty(permissions.TIUserGUID());
         }
 
+        /// <summary>
+        /// The rights of the authorized user; an anonymous visitor has none.
+        /// </summary>
         public IPermissions Permissions()
         {
+            if (!IsAuth)
+                throw new UnauthorizedAccessException("Nobody is authorized at this address.");
             return permissions;
         }
 

@@ -10,15 +10,9 @@ using System.Xml;
 using System.Collections.Generic;
 using System.IO;
 using TInsp;
-using TInsp.Portal.Infrastructure;
 using TInsp.Portal.Common;
-using TInsp.Portal.Settings;
-using TInsp.Portal.Interfaces;
 using TInsp.Portal.Common.Parameters;
-using TInsp.Portal.Bootstrap;
-using TInsp.Portal.DAL.Data;
 using TInsp.Portal.DAL.Converters;
-using TInsp.Portal.DAL.Metadata;
 using TIDataObjects;
 using TIPortal;
 namespace TInsp.Portal.DAL

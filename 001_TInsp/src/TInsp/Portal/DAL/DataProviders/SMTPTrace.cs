@@ -8,16 +8,10 @@ using System.Web.UI.WebControls;
 using System.Web.UI.WebControls.WebParts;
 using System.Data;
 using TInsp;
-using TInsp.Portal.Infrastructure;
-using TInsp.Portal.DAL.Data;
-using TInsp.Portal.Interfaces;
 using TInsp.Portal.Common;
 using TInsp.Portal.Common.Parameters;
-using TInsp.Portal.Settings;
-using TInsp.Portal.Bootstrap;
 using TInsp.Portal.DAL;
 using TInsp.Portal.DAL.Converters;
-using TInsp.Portal.DAL.Metadata;
 using TIDataObjects;
 using TIPortal;
 

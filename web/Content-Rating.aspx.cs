@@ -10,15 +10,12 @@ using System.Web.UI.HtmlControls;
 using TIPortal;
 using Resources;
 
-using Mirinex.Core;
 using TrafInsp;
 using TInsp.Portal.Common;
 using TInsp.Portal.BLL.ContentRating;
 using TInsp.Portal.Common.Parameters;
-using TInsp.Portal.Infrastructure;
 
 using AjaxControlToolkit;
-using eWorld.UI;
 
 using ZedGraph;
 using ZedGraph.Web;
@@ -378,6 +375,7 @@ public class uiContentRating : BasePages.BasePage
     {
         // The flag makes PrepareParameters use the clicked column in place of the sort list.
         _isGridSorting = true;
+        _lastSortDirection = ViewState["LastSortDirection"] == null ? SortDirection.Ascending : (SortDirection)ViewState["LastSortDirection"];
         _sortExpression = e.SortExpression;
         _sortDirection = e.SortDirection.ToString();
     }

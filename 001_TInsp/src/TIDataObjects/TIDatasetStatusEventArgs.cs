@@ -1,0 +1,9 @@
+using System;
+
+namespace TIDataObjects
+{
+    public class TIDatasetStatusEventArgs : EventArgs
+    {
+        public string ErrInfo;
+    }
+}
