@@ -42,8 +42,8 @@ CONF
     echo $! > "$run/fastcgi.pid"
     nginx -c "$run/nginx.conf" &
     echo $! > "$run/nginx.pid.bg"
-    for i in $(seq 1 60); do
-        curl -s -o /dev/null "http://127.0.0.1:$port/portal/default.aspx" && return 0
+    for i in $(seq 1 120); do
+        curl -sf -o /dev/null "http://127.0.0.1:$port/portal/default.aspx" && return 0
         sleep 1
     done
     echo "the portal did not start" >&2

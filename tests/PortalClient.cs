@@ -35,15 +35,20 @@ namespace Tests
             return Send("GET", page, null);
         }
 
-        /// <summary>Posts the page's form as last received, with the given fields changed.</summary>
+        /// <summary>Posts the form of the page as last received (its fields as a browser would), with the given fields changed.</summary>
         public string Post(string page, IDictionary<string, string> changes)
         {
             Dictionary<string, string> fields = new Dictionary<string, string>();
-            foreach (Match m in Regex.Matches(Body, "<input[^>]*type=\"hidden\"[^>]*>"))
+            foreach (Match m in Regex.Matches(Body, "<input[^>]*type=\"(hidden|text)\"[^>]*>"))
             {
                 Match name = Regex.Match(m.Value, "name=\"([^\"]*)\"");
                 Match value = Regex.Match(m.Value, "value=\"([^\"]*)\"");
                 fields[name.Groups[1].Value] = HttpUtility.HtmlDecode(value.Groups[1].Value);
+            }
+            foreach (Match m in Regex.Matches(Body, "<select name=\"([^\"]*)\".*?</select>", RegexOptions.Singleline))
+            {
+                Match option = Regex.Match(m.Value, "<option selected=\"selected\" value=\"([^\"]*)\"");
+                fields[m.Groups[1].Value] = HttpUtility.HtmlDecode((option.Success ? option : Regex.Match(m.Value, "<option value=\"([^\"]*)\"")).Groups[1].Value);
             }
             foreach (KeyValuePair<string, string> change in changes)
                 fields[change.Key] = change.Value;
