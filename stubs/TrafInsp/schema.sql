@@ -8,3 +8,5 @@ create table RatingLog (GUID text primary key, ServerID integer default 0, Engin
     UserGUID text, Host text, ContentName text, IsBlocked integer, FilterName text, Size integer,
     RequestCount integer);
 create table RatingItem (LogRef text, ContentId integer);
+create table SMTPTraceLog (ServerID integer default 0, Time text, ClientIP text, SMTPRecv text, SMTPSend text,
+    Rx integer, Tx integer, Rule text, Action text, Weigh integer, Tag text, MessId text);

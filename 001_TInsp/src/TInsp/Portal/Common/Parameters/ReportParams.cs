@@ -36,4 +36,12 @@ namespace TInsp.Portal.Common.Parameters
         public SortParams SortParams;
         public AdditionalParams AdditionalParams;
     }
+
+    public class SMTPTraceFilterParams
+    {
+        public DateTime StartDate;
+        public DateTime EndDate;
+        public string MessID;
+        public SortParams SortParams;
+    }
 }
