@@ -3,9 +3,14 @@
 // ("~/..." is mapped to the web application's folder). A missing file is created from schema.sql
 // and seed.sql, which are built into this assembly.
 // DBQuery2 runs the SQL on that database and answers <Root><Row Col="value" .../></Root>; null
-// columns are left out, and a column named "_GUID_GUID" is answered as "GUID".
+// columns are left out.
 // SQL functions of the gateway's database, registered here:
 //   StrToGUID(s) = upper(s), GUIDs are kept as upper-case text in braces.
+//   GetBillTime(dayWork, timeWork, timeDaily, reserved) = max(0, timeWork - dayWork * timeDaily) / 3600:
+//     the hours worked beyond the daily allowance (times in seconds, dayWork in days).
+//   GetBillTraffic(rx, tx, cache, rxMail, txMail, cacheCorr, mailCorr, txCorr, billType, trafExclude)
+//     = max(0, rx + tx * txCorr / 100 - cache * cacheCorr / 100 - (rxMail + txMail) * mailCorr / 100
+//     - trafExclude) / 1048576: the billed megabytes (corrections in percent; billType not used).
 // The client addresses at which the gateway has authorized a user are kept in the table
 // Authorizations; the settings (ServerName, ServerID) in the table Settings.
 using System;
@@ -43,6 +48,8 @@ namespace TrafInsp
                 if (!functionsRegistered)
                 {
                     SqliteFunction.RegisterFunction(typeof(StrToGUIDFunction));
+                    SqliteFunction.RegisterFunction(typeof(GetBillTimeFunction));
+                    SqliteFunction.RegisterFunction(typeof(GetBillTrafficFunction));
                     functionsRegistered = true;
                 }
                 bool create = !File.Exists(dbPath);
@@ -110,8 +117,7 @@ namespace TrafInsp
                         {
                             if (reader.IsDBNull(i))
                                 continue;
-                            string name = reader.GetName(i) == "_GUID_GUID" ? "GUID" : reader.GetName(i);
-                            writer.WriteAttributeString(XmlConvert.EncodeLocalName(name),
+                            writer.WriteAttributeString(XmlConvert.EncodeLocalName(reader.GetName(i)),
                                 Convert.ToString(reader.GetValue(i), CultureInfo.InvariantCulture));
                         }
                         writer.WriteEndElement();
@@ -214,6 +220,28 @@ namespace TrafInsp
             public override object Invoke(object[] args)
             {
                 return args[0] == null || args[0] is DBNull ? args[0] : Convert.ToString(args[0]).ToUpperInvariant();
+            }
+        }
+
+        [SqliteFunction(Name = "GetBillTime", Arguments = 4, FuncType = FunctionType.Scalar)]
+        private class GetBillTimeFunction : SqliteFunction
+        {
+            public override object Invoke(object[] args)
+            {
+                double dayWork = Convert.ToDouble(args[0]), timeWork = Convert.ToDouble(args[1]), timeDaily = Convert.ToDouble(args[2]);
+                return Math.Max(0, timeWork - dayWork * timeDaily) / 3600;
+            }
+        }
+
+        [SqliteFunction(Name = "GetBillTraffic", Arguments = 10, FuncType = FunctionType.Scalar)]
+        private class GetBillTrafficFunction : SqliteFunction
+        {
+            public override object Invoke(object[] args)
+            {
+                double[] v = new double[args.Length];
+                for (int i = 0; i < args.Length; i++)
+                    v[i] = args[i] is DBNull ? 0 : Convert.ToDouble(args[i], CultureInfo.InvariantCulture);
+                return Math.Max(0, v[0] + v[1] * v[7] / 100 - v[2] * v[5] / 100 - (v[3] + v[4]) * v[6] / 100 - v[9]) / 1048576;
             }
         }
     }

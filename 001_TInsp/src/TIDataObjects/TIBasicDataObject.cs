@@ -8,6 +8,7 @@ using System.Web.UI.WebControls;
 using System.Runtime.CompilerServices;
 
 using TrafInsp;
+using TInsp.Portal.DAL.Converters;
 using TIPortal;
 
 namespace TIDataObjects
@@ -28,7 +29,7 @@ namespace TIDataObjects
         public string errorStr;
         public QueryResult queryResult;
 
-        public DataConverter converter;
+        public SqlSyntaxConverter converter;
 
         #region Dataset query status events
         public enum QueryResult
@@ -63,7 +64,7 @@ namespace TIDataObjects
         /// <summary>
         /// Rewrites the query text for the target database. A quoted braced GUID, 38 characters
         /// plus two quotes such as '{...}', becomes StrToGUID('{...}') for every database type
-        /// except InternalDB. The alias "GUID" (6 characters with its quotes, any case) is renamed
+        /// except tiExternal. The alias "GUID" (6 characters with its quotes, any case) is renamed
         /// to "_GUID_GUID".
         /// </summary>
         protected string AnalyzeSQL(string SQLQuery)
@@ -75,7 +76,7 @@ namespace TIDataObjects
             for (int i = 0; i < len; i++)
             {
                 if ((i + lenGUID + 1 < len) | (i + 6 + 1 < len))
-                    if ((i + lenGUID + 1 < len) && (SQLQuery.Substring(i, 2) == "'{") && (GetDBType() != APIDBType.InternalDB))
+                    if ((i + lenGUID + 1 < len) && (SQLQuery.Substring(i, 2) == "'{") && (GetDBType() != APIDBType.tiExternal))
                     {
                         if (SQLQuery.Substring(i + lenGUID, 2) == "}'")
                         {
@@ -120,22 +121,22 @@ namespace TIDataObjects
 
             APIDBType dbType = GetDBType();
 
-            // The converter is created once, on first use. An existing converter flagged f_extdb
-            // sends the query to InternalDB.
+            // The converter is created once, on first use. An existing converter flagged IsExternalDB
+            // sends the query to tiExternal.
             if (converter == null)
             {
-                if (dbType == APIDBType.InternalDB)
+                if (dbType == APIDBType.tiExternal)
                 {
-                    converter = DataConverter.SelectExtDataConverter();
+                    converter = SqlSyntaxConverter.GetConverterForExternalDB();
                 }
                 else
                 {
-                    converter = new SQLiteDataConverter();
+                    converter = new SqliteSyntaxConverter();
                 }
             }
-            else if (converter.f_extdb)
+            else if (converter.IsExternalDB)
             {
-                dbType = APIDBType.InternalDB;
+                dbType = APIDBType.tiExternal;
             }
 
             string query = GetSQL(sortExpression, startRowIndex, maximumRows, this);
@@ -302,8 +303,8 @@ namespace TIDataObjects
             // the end is exclusive.
             if (d1 != "" && d2 != "")
             {
-                res += string.Format(" and Time >= '{0}'", converter.ToSQLStr(DateTime.Parse(d1)));
-                res += string.Format(" and Time < '{0}'", converter.ToSQLStr(DateTime.Parse(d2)));
+                res += string.Format(" and Time >= '{0}'", converter.DateTimeToSqlString(DateTime.Parse(d1)));
+                res += string.Format(" and Time < '{0}'", converter.DateTimeToSqlString(DateTime.Parse(d2)));
             }
             return res;
         }

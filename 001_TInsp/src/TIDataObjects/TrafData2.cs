@@ -4,6 +4,7 @@ using System.Web;
 using System.IO;
 using System.Data;
 using TrafInsp;
+using TInsp.Portal.DAL.Converters;
 using System.Web.UI.WebControls;
 
 namespace TIDataObjects
@@ -28,7 +29,7 @@ namespace TIDataObjects
             int nVoid = strUList.LastIndexOf(cstrVoidGuid);
             if (nVoid >= 0)
             {
-                strWbrak = _dc.CheckStrValNULL(strGuidOpr);
+                strWbrak = _dc.IsNull(strGuidOpr);
                 if (!IsListWithVoidEmpty)
                 {
                     GetGuidListWithOutVoid(ref strUList, nVoid);
@@ -84,7 +85,7 @@ namespace TIDataObjects
                 "), Cast(Sum(CacheBytes) as " + _dc.GetCastBigint() + "), Cast(Sum(RxMailBytes) as " + _dc.GetCastBigint() +
                 "), Cast(Sum(TxMailBytes) as " + _dc.GetCastBigint() + 
                 "), Cast(coalesce(ProxyCacheCorr, 0) as " + _dc.GetCastInteger() + "), Cast(coalesce(MailCorr, 0) as " + _dc.GetCastInteger() + "), Cast(coalesce(TxCorr, 0) as " + _dc.GetCastInteger() + "), Cast(coalesce(BillType, 0) as " + _dc.GetCastInteger() + "), Cast(coalesce(TrafExclude, 0) as " + _dc.GetCastFloat() + "" +
-                ")) as BillTraffic,\r\n\t\t\t\t\t\tPrice, PriceTime\r\n\t\t\t\t\tfrom\r\n\t\t\t\t\t\t(           \r\n\t\t\t\t\t\t\tSelect \r\n\t\t\t\t\t\t\t\tUsersAndGroups." + strUG + " as GUID, UsersAndGroups.DisplayName as \"DisplayName\", RxBytes, TxBytes, CacheBytes, RxMailBytes, TxMailBytes, \r\n\t\t\t\t\t\t\t\tCoalesce(UserStopSessLog.Price, TariffDesc.Price) as Price, Coalesce(UserStopSessLog.PriceTime, TariffDesc.PriceTime) as PriceTime,                                 \r\n\t\t\t\t\t\t\t\tCase when UserStopSessLog.tariff=UserTrafficLog.Tariff or " + _dc.GetFieldNameWithTableName("GUID", "TariffDesc") + "=UserTrafficLog.Tariff then UserTrafficLog.DayWork else 0 end as DayWork, \r\n\t\t\t\t\t\t\t\tCase when UserStopSessLog.tariff=UserTrafficLog.Tariff or " + _dc.GetFieldNameWithTableName("GUID", "TariffDesc") + "=UserTrafficLog.Tariff then UserTrafficLog.TimeWork else 0 end as TimeWork, \r\n\t\t\t\t\t\t\t\tCoalesce(UserStopSessLog.TimeDaily, TariffDesc.TimeDaily) as TimeDaily,                                \r\n\t\t\t\t\t\t\t\tCoalesce(UserStopSessLog.ProxyCacheCorr, TariffDesc.ProxyCacheCorr) as ProxyCacheCorr, \r\n\t\t\t\t\t\t\t\tCoalesce(UserStopSessLog.MailCorr, TariffDesc.MailCorr) as MailCorr,  \r\n\t\t\t\t\t\t\t\tCoalesce(UserStopSessLog.TxCorr, TariffDesc.TxCorr) as TxCorr, \r\n\t\t\t\t\t\t\t\tCoalesce(UserStopSessLog.BillType, TariffDesc.BillType) as BillType, \r\n\t\t\t\t\t\t\t\tCoalesce(UserStopSessLog.TrafExclude, TariffDesc.TrafExclude) as TrafExclude\r\n\t\t\t\t\t\t\tfrom \r\n\t\t\t\t\t\t\t\tUsersAndGroups \r\n                                left join UserTrafficLog on UsersAndGroups.GUID=UserTrafficLog.GUID and UserTrafficLog.Time>='" + _dc.ToSQLStr(DateTime.Parse(_strDate1)) + "' and UserTrafficLog.Time<'" + _dc.ToSQLStr(DateTime.Parse(_strDate2)) + "'" +
+                ")) as BillTraffic,\r\n\t\t\t\t\t\tPrice, PriceTime\r\n\t\t\t\t\tfrom\r\n\t\t\t\t\t\t(           \r\n\t\t\t\t\t\t\tSelect \r\n\t\t\t\t\t\t\t\tUsersAndGroups." + strUG + " as GUID, UsersAndGroups.DisplayName as \"DisplayName\", RxBytes, TxBytes, CacheBytes, RxMailBytes, TxMailBytes, \r\n\t\t\t\t\t\t\t\tCoalesce(UserStopSessLog.Price, TariffDesc.Price) as Price, Coalesce(UserStopSessLog.PriceTime, TariffDesc.PriceTime) as PriceTime,                                 \r\n\t\t\t\t\t\t\t\tCase when UserStopSessLog.tariff=UserTrafficLog.Tariff or " + _dc.GetFieldNameWithTableName("GUID", "TariffDesc") + "=UserTrafficLog.Tariff then UserTrafficLog.DayWork else 0 end as DayWork, \r\n\t\t\t\t\t\t\t\tCase when UserStopSessLog.tariff=UserTrafficLog.Tariff or " + _dc.GetFieldNameWithTableName("GUID", "TariffDesc") + "=UserTrafficLog.Tariff then UserTrafficLog.TimeWork else 0 end as TimeWork, \r\n\t\t\t\t\t\t\t\tCoalesce(UserStopSessLog.TimeDaily, TariffDesc.TimeDaily) as TimeDaily,                                \r\n\t\t\t\t\t\t\t\tCoalesce(UserStopSessLog.ProxyCacheCorr, TariffDesc.ProxyCacheCorr) as ProxyCacheCorr, \r\n\t\t\t\t\t\t\t\tCoalesce(UserStopSessLog.MailCorr, TariffDesc.MailCorr) as MailCorr,  \r\n\t\t\t\t\t\t\t\tCoalesce(UserStopSessLog.TxCorr, TariffDesc.TxCorr) as TxCorr, \r\n\t\t\t\t\t\t\t\tCoalesce(UserStopSessLog.BillType, TariffDesc.BillType) as BillType, \r\n\t\t\t\t\t\t\t\tCoalesce(UserStopSessLog.TrafExclude, TariffDesc.TrafExclude) as TrafExclude\r\n\t\t\t\t\t\t\tfrom \r\n\t\t\t\t\t\t\t\tUsersAndGroups \r\n                                left join UserTrafficLog on UsersAndGroups.GUID=UserTrafficLog.GUID and UserTrafficLog.Time>='" + _dc.DateTimeToSqlString(DateTime.Parse(_strDate1)) + "' and UserTrafficLog.Time<'" + _dc.DateTimeToSqlString(DateTime.Parse(_strDate2)) + "'" +
                                 (tariffGUID == null ? "" : " and UserTrafficLog.Tariff='" + tariffGUID + "'") + " \r\n                                left join UserStopSessLog on UserTrafficLog.Tariff=UserStopSessLog.Tariff and UserStopSessLog." + _dc.GetOpeningBracket() + "user" + _dc.GetClosingBracket() + "=UserTrafficLog.GUID and UserStopSessLog.StartSession=UserTrafficLog.StartSession\r\n                                left join TariffDesc on UserTrafficLog.Tariff=TariffDesc.GUID \r\n                                where " + _dc.WhereServerID("UsersAndGroups") + (IsNoGuidFilter ? " and (UsersAndGroups.IsAccGroup = 0) " : " and (");
             strQuery = strQuery + strWhereUList + "\r\n\t\t\t\t\t\t) as ResTableDetal                    \r\n\t\t\t\t\tgroup by GUID, \"DisplayName\", TimeDaily, ProxyCacheCorr, MailCorr, TxCorr, BillType," +
                 "TrafExclude, Price, PriceTime";
@@ -136,15 +137,15 @@ namespace TIDataObjects
         protected string GetCountersQuery(string strUList)
         {
             string strQueryResult = null;
-            string strSrvID = _dc.f_extdb ? ", ServerID" : "";
+            string strSrvID = _dc.IsExternalDB ? ", ServerID" : "";
 
             strQueryResult = @"
                 Select 
                    " + _dc.SQLGuidToString("CNT", "GUID") + @", CNT.DisplayName as ""DisplayName"", coalesce(SUM(CounterTrafficLog.RxBytes), 0) as ""RxBytes"", coalesce(SUM(CounterTrafficLog.TxBytes), 0) as ""TxBytes"", 
                    0 as ""CacheBytes"", 0 as ""RxMailBytes"", 0 as ""TxMailBytes"", 0 as ""BillTraffic"", 0 as ""MoneyTraffic"", 0 as ""MoneyTime""  
                 from (Select GUID, DisplayName" + strSrvID + @" from ExtCounterDesc ) as CNT 
-                left join CounterTrafficLog on CounterTrafficLog.Time>='" + _dc.ToSQLStr(DateTime.Parse(_strDate1)) +
-                "' and CounterTrafficLog.Time<'" + _dc.ToSQLStr(DateTime.Parse(_strDate2)) + "' and " + _dc.WhereServerID("CounterTrafficLog") + @" and CNT.GUID=CounterTrafficLog.GUID 
+                left join CounterTrafficLog on CounterTrafficLog.Time>='" + _dc.DateTimeToSqlString(DateTime.Parse(_strDate1)) +
+                "' and CounterTrafficLog.Time<'" + _dc.DateTimeToSqlString(DateTime.Parse(_strDate2)) + "' and " + _dc.WhereServerID("CounterTrafficLog") + @" and CNT.GUID=CounterTrafficLog.GUID 
                 where " + _dc.WhereServerID("CNT") + " and CNT.GUID in (" + strUList + @")
                 group by CNT.GUID, CNT.DisplayName";
             return strQueryResult;

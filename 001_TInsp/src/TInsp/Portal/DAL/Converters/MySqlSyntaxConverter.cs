@@ -62,6 +62,21 @@ namespace TInsp.Portal.DAL.Converters
             return datetime.ToString("yyyy-MM-dd HH:mm:ss", System.Globalization.CultureInfo.InvariantCulture);
         }
 
+        public override string GetCastInteger()
+        {
+            return "signed";
+        }
+
+        public override string GetCastBigint()
+        {
+            return "signed";
+        }
+
+        public override string GetCastFloat()
+        {
+            return "double";
+        }
+
         public override string GetMaxFunc(string argument1, string argument2)
         {
             return GetMaxFunc() + "(" + argument1 + ", " + argument2 + ")";

@@ -178,6 +178,52 @@ namespace TInsp.Portal.DAL.Converters
             return " as \"" + field + "\"";
         }
 
+        /// <summary>
+        /// A field in this dialect's brackets, e.g. "RxBytes" on PostgreSQL.
+        /// </summary>
+        public string GetFieldNameWithQuote(string field)
+        {
+            return GetOpeningBracket() + field + GetClosingBracket();
+        }
+
+        public string GetFieldNameWithTableName(string field, string table)
+        {
+            return table + "." + GetFieldNameWithQuote(field);
+        }
+
+        /// <summary>
+        /// The field named by a double-quoted alias, as a case expression compares it (the gateway
+        /// renames the alias "GUID").
+        /// </summary>
+        public virtual string FieldForCase(string field)
+        {
+            return "\"" + field + "\"";
+        }
+
+        /// <summary>
+        /// The prefix of the gateway's SQL functions, e.g. "dbo." where they have an owner.
+        /// </summary>
+        public string GetFunObject()
+        {
+            string owner = GetObjectOwnerName();
+            return string.IsNullOrEmpty(owner) ? string.Empty : owner + ".";
+        }
+
+        public virtual string GetCastInteger()
+        {
+            return "integer";
+        }
+
+        public virtual string GetCastBigint()
+        {
+            return "bigint";
+        }
+
+        public virtual string GetCastFloat()
+        {
+            return "float";
+        }
+
         #endregion
 
         #region SQLGuids
