@@ -117,14 +117,13 @@ namespace Tests
             }
         }
 
-        /// <summary>A request of the portal's code in this process, for the code that reads it.</summary>
+        /// <summary>A request from 127.0.0.1 (the seed authorizes its user) for the portal's code in this process.</summary>
         public static void Request(string query)
         {
             // The web application's folder and virtual path, as the host sets them, for the settings.
             AppDomain.CurrentDomain.SetData(".appPath", Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "../../web")) + "/");
             AppDomain.CurrentDomain.SetData(".appVPath", "/portal");
-            HttpContext.Current = new HttpContext(new HttpRequest("default.aspx", "http://127.0.0.1/portal/default.aspx", query),
-                new HttpResponse(TextWriter.Null));
+            HttpContext.Current = new HttpContext(new System.Web.Hosting.SimpleWorkerRequest("default.aspx", query, TextWriter.Null));
         }
 
         /// <summary>The gateway authorizes the user at the address (permLevel 0 NINJA, 1 admin).</summary>

@@ -61,6 +61,8 @@ namespace TrafInsp
         APIDBExtType GetExtDBType();
         void GetDBInfo(out bool extDB, out object startDB, out object endDB);
         string IDNToUnicode(string host);
+        /// <summary>The named attributes of the user's tariff, null where there is none.</summary>
+        string[] GetTariffAttributes(string userGuid, string[] names);
 
         string GetServerName();
         int GetServerID();

@@ -158,6 +158,29 @@ namespace TrafInsp
             }
         }
 
+        public string[] GetTariffAttributes(string userGuid, string[] names)
+        {
+            string[] values = new string[names.Length];
+            using (SqliteConnection conn = Open())
+            using (SqliteCommand cmd = new SqliteCommand(
+                "select * from TariffDesc where GUID = (select Tariff from UsersAndGroups where GUID = @p)", conn))
+            {
+                cmd.Parameters.Add(new SqliteParameter("@p", userGuid));
+                using (SqliteDataReader reader = cmd.ExecuteReader())
+                {
+                    if (!reader.Read())
+                        return values;
+                    for (int i = 0; i < reader.FieldCount; i++)
+                    {
+                        int index = Array.FindIndex(names, name => String.Equals(name, reader.GetName(i), StringComparison.OrdinalIgnoreCase));
+                        if (index >= 0 && !reader.IsDBNull(i))
+                            values[index] = Convert.ToString(reader.GetValue(i), CultureInfo.InvariantCulture);
+                    }
+                }
+            }
+            return values;
+        }
+
         public string GetServerName()
         {
             return Convert.ToString(Scalar("select Value from Settings where Name = @p", "ServerName"));

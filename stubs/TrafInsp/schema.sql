@@ -2,7 +2,7 @@
 create table Settings (Name text primary key, Value text);
 create table Authorizations (Address text primary key, UserGUID text, PermLevel integer not null);
 create table UsersAndGroups (GUID text primary key, DisplayName text, UserName text, OwnerGroup text,
-    IsGroup integer default 0, IsAccGroup integer default 0, ServerID integer default 0);
+    IsGroup integer default 0, IsAccGroup integer default 0, Tariff text, ServerID integer default 0);
 create table ContentCategory (ContentCategoryId integer primary key, DisplayName text);
 create table RatingLog (GUID text primary key, ServerID integer default 0, Engine integer, Time text,
     UserGUID text, Host text, ContentName text, IsBlocked integer, FilterName text, Size integer,
