@@ -1,6 +1,5 @@
 using System;
 
-using Mirinex.Core;
 using TInsp.Portal.Common.Traffic;
 
 namespace TInsp.Portal.Export.MSOffice.Xslt.Excel
