@@ -50,9 +50,40 @@ CONF
     return 1
 }
 
+# databases RUNDIR: the external databases of the gateway stand-in, MariaDB on 127.0.0.1:3406
+# and PostgreSQL on 127.0.0.1:5433, each with the external schema in the database "gateway".
+databases() {
+    local run=$1 pgbin
+    pgbin=$(ls -d /usr/lib/postgresql/*/bin | tail -1)
+    mkdir -p "$run/mariadb"
+    mariadb-install-db --no-defaults --datadir="$run/mariadb/data" --user=root > "$run/mariadb.log" 2>&1
+    mariadbd --no-defaults --datadir="$run/mariadb/data" --socket="$run/mariadb/sock" --port=3406 \
+        --bind-address=127.0.0.1 --user=root --pid-file="$run/mariadb/pid" >> "$run/mariadb.log" 2>&1 &
+    PGDATA_DIR=$(mktemp -d /tmp/tiportal-pg.XXXXXX)
+    chown postgres "$PGDATA_DIR"
+    echo "$PGDATA_DIR" > "$run/pgdata"
+    runuser -u postgres -- "$pgbin/initdb" -D "$PGDATA_DIR/data" --auth=trust -U postgres > "$run/postgresql.log" 2>&1
+    runuser -u postgres -- "$pgbin/pg_ctl" -D "$PGDATA_DIR/data" -l "$PGDATA_DIR/server.log" -w \
+        -o "-p 5433 -k $PGDATA_DIR -c listen_addresses=127.0.0.1" start >> "$run/postgresql.log" 2>&1
+    for i in $(seq 1 60); do
+        mariadb-admin --no-defaults --socket="$run/mariadb/sock" ping > /dev/null 2>&1 && break
+        sleep 1
+    done
+    mariadb --no-defaults --socket="$run/mariadb/sock" -e "create database gateway;
+        create user portal@'127.0.0.1' identified by 'portal'; grant all on gateway.* to portal@'127.0.0.1';"
+    mariadb --no-defaults --socket="$run/mariadb/sock" gateway < stubs/TrafInsp/external-mysql.sql
+    psql -q -h 127.0.0.1 -p 5433 -U postgres -c "create database gateway"
+    psql -q -h 127.0.0.1 -p 5433 -U postgres -d gateway -f stubs/TrafInsp/external-postgresql.sql
+}
+
 stop() {
     local run=$1
     kill "$(cat "$run/nginx.pid.bg")" "$(cat "$run/fastcgi.pid")" 2>/dev/null || true
+    if [ -f "$run/pgdata" ]; then
+        kill "$(cat "$run/mariadb/pid")" 2>/dev/null || true
+        runuser -u postgres -- "$(ls -d /usr/lib/postgresql/*/bin | tail -1)/pg_ctl" -D "$(cat "$run/pgdata")/data" stop -m fast > /dev/null 2>&1 || true
+        rm -rf "$(cat "$run/pgdata")"
+    fi
 }
 
 case "$1" in
@@ -71,6 +102,10 @@ test)
     export TRAFINSP_DB=$RUN/gateway.db
     export PORTAL_URL=http://127.0.0.1:8181/portal/
     trap 'stop "$RUN"' EXIT
+    mkdir -p "$RUN"
+    databases "$RUN"
+    export MARIADB_CONNECTION="Server=127.0.0.1;Port=3406;Database=gateway;User ID=portal;Password=portal"
+    export POSTGRESQL_CONNECTION="Host=127.0.0.1;Port=5433;Database=gateway;Username=postgres"
     serve 8181 "$RUN"
     mono "$(ls -d ~/.nuget/packages/xunit.runner.console/2.9.3)/tools/net472/xunit.console.exe" \
         tests/bin/Tests.dll -parallel none -xml "$RUN/results.xml" || status=$?

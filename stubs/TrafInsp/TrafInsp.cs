@@ -60,6 +60,8 @@ namespace TrafInsp
         void DBSetTimeout(int timeout);
         APIDBExtType GetExtDBType();
         void GetDBInfo(out bool extDB, out object startDB, out object endDB);
+        /// <summary>This server's ID and name in the external database.</summary>
+        void GetExtDBInfo(out int serverID, out string serverDisplayName);
         string IDNToUnicode(string host);
         /// <summary>The named attributes of the user's tariff, null where there is none.</summary>
         string[] GetTariffAttributes(string userGuid, string[] names);

@@ -13,8 +13,13 @@
 //     - trafExclude) / 1048576: the billed megabytes (corrections in percent; billType not used).
 // The client addresses at which the gateway has authorized a user are kept in the table
 // Authorizations; the settings (ServerName, ServerID) in the table Settings.
+// The external database: the settings ExtDBType ("MySQL" or "PostgreSQL", none when absent) and
+// ExtDBConnection (its connection string: MariaDB through MySqlConnector, PostgreSQL through
+// Npgsql); GetDBInfo answers the local database's range from LocalDBStart and LocalDBEnd.
+// DBQuery2 with tiExternal runs the SQL there.
 using System;
 using System.Configuration;
+using System.Data.Common;
 using System.Globalization;
 using System.IO;
 using System.Text;
@@ -99,11 +104,12 @@ namespace TrafInsp
             timedout = false;
             rows = 0;
             StringBuilder sb = new StringBuilder();
-            using (SqliteConnection conn = Open())
-            using (SqliteCommand cmd = new SqliteCommand(sql, conn))
+            using (DbConnection conn = dbType == APIDBType.tiExternal ? OpenExternal() : Open())
+            using (DbCommand cmd = conn.CreateCommand())
             {
+                cmd.CommandText = sql;
                 cmd.CommandTimeout = timeout;
-                using (SqliteDataReader reader = cmd.ExecuteReader())
+                using (DbDataReader reader = cmd.ExecuteReader())
                 using (XmlWriter writer = XmlWriter.Create(sb, new XmlWriterSettings { OmitXmlDeclaration = true }))
                 {
                     writer.WriteStartElement("Root");
@@ -117,8 +123,9 @@ namespace TrafInsp
                         {
                             if (reader.IsDBNull(i))
                                 continue;
-                            writer.WriteAttributeString(XmlConvert.EncodeLocalName(reader.GetName(i)),
-                                Convert.ToString(reader.GetValue(i), CultureInfo.InvariantCulture));
+                            object value = reader.GetValue(i);
+                            writer.WriteAttributeString(XmlConvert.EncodeLocalName(reader.GetName(i)), value is DateTime
+                                ? ((DateTime)value).ToString("yyyy-MM-dd HH:mm:ss") : Convert.ToString(value, CultureInfo.InvariantCulture));
                         }
                         writer.WriteEndElement();
                         rows++;
@@ -129,6 +136,22 @@ namespace TrafInsp
             return rows == 0 ? String.Empty : sb.ToString();
         }
 
+        private string Setting(string name)
+        {
+            return (string)Scalar("select Value from Settings where Name = @p", name);
+        }
+
+        private DbConnection OpenExternal()
+        {
+            DbConnection conn;
+            if (GetExtDBType() == APIDBExtType.DBExtType_MySQL)
+                conn = new MySqlConnector.MySqlConnection(Setting("ExtDBConnection"));
+            else
+                conn = new Npgsql.NpgsqlConnection(Setting("ExtDBConnection"));
+            conn.Open();
+            return conn;
+        }
+
         public void DBSetTimeout(int timeout)
         {
             this.timeout = timeout;
@@ -136,14 +159,26 @@ namespace TrafInsp
 
         public APIDBExtType GetExtDBType()
         {
-            return APIDBExtType.DBExtType_Noext;
+            switch (Setting("ExtDBType"))
+            {
+                case "MySQL": return APIDBExtType.DBExtType_MySQL;
+                case "PostgreSQL": return APIDBExtType.DBExtType_PostgreSQL;
+                default: return APIDBExtType.DBExtType_Noext;
+            }
         }
 
         public void GetDBInfo(out bool extDB, out object startDB, out object endDB)
         {
-            extDB = false;
-            startDB = null;
-            endDB = null;
+            extDB = GetExtDBType() != APIDBExtType.DBExtType_Noext;
+            string start = Setting("LocalDBStart"), end = Setting("LocalDBEnd");
+            startDB = start == null ? null : (object)DateTime.Parse(start, CultureInfo.InvariantCulture);
+            endDB = end == null ? null : (object)DateTime.Parse(end, CultureInfo.InvariantCulture);
+        }
+
+        public void GetExtDBInfo(out int serverID, out string serverDisplayName)
+        {
+            serverID = GetServerID();
+            serverDisplayName = GetServerName();
         }
 
         public string IDNToUnicode(string host)
@@ -183,12 +218,12 @@ namespace TrafInsp
 
         public string GetServerName()
         {
-            return Convert.ToString(Scalar("select Value from Settings where Name = @p", "ServerName"));
+            return Setting("ServerName");
         }
 
         public int GetServerID()
         {
-            return Convert.ToInt32(Scalar("select Value from Settings where Name = @p", "ServerID"));
+            return Convert.ToInt32(Setting("ServerID"));
         }
 
         public IPermissions GetAuthorizedUser(string address)

@@ -1,5 +1,4 @@
 using System;
-using System.Data;
 
 namespace TInsp.Portal.DAL
 {
@@ -10,14 +9,11 @@ namespace TInsp.Portal.DAL
     }
 
     /// <summary>
-    /// A data provider whose rows are shown page by page. In Numeric mode each GetData also counts
-    /// all the rows of the query (TotalCount) through the count query.
+    /// A data provider whose rows are shown page by page; in Numeric mode it counts all the rows.
     /// </summary>
     public abstract class PagedDataProvider : BaseDataProvider
     {
         private readonly PageCounterMode counterMode;
-
-        public int TotalCount;
 
         protected PagedDataProvider(PageCounterMode counterMode, DateTime startDate, DateTime endDate, TrafInsp.APIDBType LogDBType)
             : base(startDate, endDate, LogDBType)
@@ -25,14 +21,12 @@ namespace TInsp.Portal.DAL
             this.counterMode = counterMode;
         }
 
-        public override DataSet GetData(string sortExpression, int startRowIndex, int maximumRows)
+        /// <summary>
+        /// The count of all the rows of the last query, through the count query (Numeric mode).
+        /// </summary>
+        public int GetTotalCount()
         {
-            DataSet ds = base.GetData(sortExpression, startRowIndex, maximumRows);
-            if (counterMode == PageCounterMode.Numeric && queryResult == QueryResult.OK)
-            {
-                TotalCount = new SecondaryDataObject(this).DoGetCountRecords();
-            }
-            return ds;
+            return counterMode == PageCounterMode.Numeric ? new SecondaryDataObject(this).DoGetCountRecords() : 0;
         }
     }
 }

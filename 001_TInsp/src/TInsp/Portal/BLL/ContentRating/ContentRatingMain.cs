@@ -36,7 +36,6 @@ namespace TInsp.Portal.BLL.ContentRating
     public class ContentRatingMain
     {
         private readonly ContentRatingParams parameters;
-        private int totalCount;
 
         public List<Message> Messages = new List<Message>();
         public ReportCaption Caption = new ReportCaption();
@@ -55,13 +54,8 @@ namespace TInsp.Portal.BLL.ContentRating
         /// </summary>
         public List<ContentRatingMessage> GetData(string sortExpression, int startRowIndex, int maximumRows)
         {
-            parameters.AdditionalParams.StartRowIndex = startRowIndex;
-            parameters.AdditionalParams.MaximumRows = maximumRows;
-            TInsp.Portal.DAL.DataProviders.ContentRating provider = new TInsp.Portal.DAL.DataProviders.ContentRating(
-                parameters.AdditionalParams, parameters.FilterParams.DateStart, parameters.FilterParams.DateEnd);
-            OutputParams output = provider.GetData(parameters);
-            Messages.AddRange(output.Messages);
-            totalCount = provider.TotalCount;
+            OutputParams output;
+            Query(startRowIndex, maximumRows, out output);
 
             List<ContentRatingMessage> result = new List<ContentRatingMessage>();
             if (!output.IsDataAvailable)
@@ -92,8 +86,19 @@ namespace TInsp.Portal.BLL.ContentRating
         /// </summary>
         public int GetCount()
         {
-            GetData(null, 0, 1);
-            return totalCount;
+            OutputParams output;
+            return Query(0, 1, out output).GetTotalCount();
+        }
+
+        private TInsp.Portal.DAL.DataProviders.ContentRating Query(int startRowIndex, int maximumRows, out OutputParams output)
+        {
+            parameters.AdditionalParams.StartRowIndex = startRowIndex;
+            parameters.AdditionalParams.MaximumRows = maximumRows;
+            TInsp.Portal.DAL.DataProviders.ContentRating provider = new TInsp.Portal.DAL.DataProviders.ContentRating(
+                parameters.AdditionalParams, parameters.FilterParams.DateStart, parameters.FilterParams.DateEnd);
+            output = provider.GetData(parameters);
+            Messages.AddRange(output.Messages);
+            return provider;
         }
 
         private static string Field(DataRow row, string column)

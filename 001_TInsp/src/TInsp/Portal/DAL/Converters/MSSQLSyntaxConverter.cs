@@ -3,7 +3,17 @@ using System;
 namespace TInsp.Portal.DAL.Converters
 {
     public class MSSQLSyntaxConverter : SqlSyntaxConverter
-    {    
+    {
+        /// <summary>
+        /// The external database: this server's rows carry the ServerID that the gateway gives.
+        /// </summary>
+        public MSSQLSyntaxConverter()
+        {
+            IsExternalDB = true;
+            TrafInsp.TIIdentity.Current.TIService().GetExtDBInfo(out ServerID, out TIServerDisplayName);
+            ExternalDBType = TrafInsp.APIDBExtType.DBExtType_MSSQL;
+        }
+    
         public override string WhereServerID ()
         {
             if (IsExternalDB)
@@ -73,7 +83,7 @@ namespace TInsp.Portal.DAL.Converters
         {
             if (IsExternalDB)
             {
-                return GetObjectOwnerName() + "." + GetMaxFunc() + "(" + argument1 + ", " + argument2 + ")";
+                return GetMaxFunc() + "(" + argument1 + ", " + argument2 + ")";
             }
             else
             {

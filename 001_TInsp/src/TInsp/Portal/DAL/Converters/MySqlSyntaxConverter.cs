@@ -4,6 +4,16 @@ namespace TInsp.Portal.DAL.Converters
 {
     public class MySqlSyntaxConverter : SqlSyntaxConverter
     {
+        /// <summary>
+        /// The external database: this server's rows carry the ServerID that the gateway gives.
+        /// </summary>
+        public MySqlSyntaxConverter()
+        {
+            IsExternalDB = true;
+            TrafInsp.TIIdentity.Current.TIService().GetExtDBInfo(out ServerID, out TIServerDisplayName);
+            ExternalDBType = TrafInsp.APIDBExtType.DBExtType_MySQL;
+        }
+
         public override string WhereServerID()
         {
             if (IsExternalDB)

@@ -9,7 +9,7 @@ namespace TInsp.Portal.DAL.Converters
     /// PostgreSQL form of the SQL fragments. Identifiers are double-quoted, and all data is
     /// filtered by the server id read from the gateway's external database settings.
     /// </summary>
-    public class PostgreSyntaxConverter : SqliteSyntaxConverter
+    public partial class PostgreSyntaxConverter : SqlSyntaxConverter
     {
         public PostgreSyntaxConverter() : base()
         {
@@ -18,7 +18,7 @@ namespace TInsp.Portal.DAL.Converters
             // ServerID is added to WHERE text without quoting, so it must be filled here before
             // any query is built.
             tyService.GetExtDBInfo(out ServerID, out TIServerDisplayName);
-            ExternalDBType = APIDBExtType.PostgreSQL;
+            ExternalDBType = APIDBExtType.DBExtType_PostgreSQL;
         }
 
         public override string WhereServerID()
@@ -99,21 +99,6 @@ namespace TInsp.Portal.DAL.Converters
             }
         }
 
-        public override string GetMaxFunc()
-        {
-            return "f_Max(";
-        }
-
-        public override string GetOpeningBracket()
-        {
-            return '"'.ToString();
-        }
-
-        public override string GetClosingBracket()
-        {
-            return '"'.ToString();
-        }
-
         public override string StringToSqlDateTime(string value)
         {
             // Single quotes are doubled so the value stays inside the SQL string literal. Null
@@ -124,8 +109,8 @@ namespace TInsp.Portal.DAL.Converters
         public override string DateTimeToSqlString(DateTime datetime)
         {
             if (IsGMTTimeInDB)
-                return DataConverter.DateTimeToISO(datetime.ToUniversalTime());
-            return DataConverter.DateTimeToISO(datetime);
+                return SqlSyntaxConverter.DateTimeToISO(datetime.ToUniversalTime());
+            return SqlSyntaxConverter.DateTimeToISO(datetime);
         }
 
         /// <summary>

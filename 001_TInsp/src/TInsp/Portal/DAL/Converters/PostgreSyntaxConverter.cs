@@ -3,34 +3,8 @@ using TrafInsp;
 
 namespace TInsp.Portal.DAL.Converters
 {
-    public class PostgreSyntaxConverter : SqlSyntaxConverter
+    public partial class PostgreSyntaxConverter : SqlSyntaxConverter
     {
-        public override string WhereServerID()
-        {
-            if (IsExternalDB)
-            {
-				return string.Format("(\"ServerID\"={0})",
-					this.ServerID > 0 ? this.ServerID : TrafInsp.TIIdentity.Current.ServerID);
-            }
-            return "(0=0)";
-        }
-
-		public override string WhereServerID(string tableName)
-		{
-			return string.Format("({0}.\"ServerID\"={1})", tableName, 
-				this.ServerID > 0 ? this.ServerID : TrafInsp.TIIdentity.Current.ServerID);
-		}
- 
-        public override string DefaultOrder()
-        {
-            return "\"Time\"";
-        }
-
-        public override string IsNull(string nullValue)
-        {
-            return string.Format("(COALESCE({0}.\"ServerID\", {1})=(coalesce({0}.\"ServerID\", {1})))", nullValue, this.ServerID > 0 ? this.ServerID : TrafInsp.TIIdentity.Current.ServerID);
-        }
-
         public override string GetMaxFunc()
         {
 
@@ -52,21 +26,6 @@ namespace TInsp.Portal.DAL.Converters
 			return "\"";
 		}
 
-        public override string StringToSqlDateTime(string value)
-        {
-            return WrapInSingleQuotes(value);
-        }
-
-        public override string DateTimeToSqlString(DateTime datetime)
-        {
-            string format = "MM/dd/yyyy HH:mm:ss";
-            if (IsGMTTimeInDB)
-            {
-                return datetime.ToUniversalTime().ToString(format, System.Globalization.CultureInfo.InvariantCulture);
-            }
-            return datetime.ToString(format, System.Globalization.CultureInfo.InvariantCulture);
-        }
-
         public override string GetMaxFunc(string argument1, string argument2)
         {
             return GetMaxFunc() + "(" + argument1 + ", " + argument2 + ")";
@@ -76,13 +35,9 @@ namespace TInsp.Portal.DAL.Converters
 
         public override string SQLGuidToString(string table, string fieldName, bool IsUseAlias)
         {
-            return  (string.IsNullOrEmpty(table) ? string.Empty : (table + ".")) + "case " + fieldName + " when '{00000000-0000-0000-0000-000000000000}' then null else '{'||" + fieldName + " end" + 
+            string field = (string.IsNullOrEmpty(table) ? string.Empty : (table + ".")) + fieldName;
+            return  "case " + field + " when '{00000000-0000-0000-0000-000000000000}' then null else '{'||" + field + "||'}' end" + 
                 ((IsUseAlias) ? " as \"" + fieldName + "\"" : null);
-        }
-
-        public override string SQLGuidValueToString(string guidValue)
-        {
-            return "'{" + guidValue + "}'";
         }
 
         #endregion

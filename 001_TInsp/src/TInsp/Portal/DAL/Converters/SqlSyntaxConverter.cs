@@ -138,6 +138,14 @@ namespace TInsp.Portal.DAL.Converters
             return SqlSyntaxConverter.GetConverter(dtStart, dtEnd);
         }
         
+        /// <summary>
+        /// A time as ISO text (yyyy-MM-dd HH:mm:ss), which every database reads alike.
+        /// </summary>
+        public static string DateTimeToISO(DateTime datetime)
+        {
+            return datetime.ToString("yyyy-MM-dd HH:mm:ss", System.Globalization.CultureInfo.InvariantCulture);
+        }
+
         public DateTime SQLStrToDateTime(string value)
         {
             DateTime dtTemp = DateTime.Parse(value);

@@ -135,7 +135,8 @@ namespace TInsp.Portal.DAL.DataProviders
                             BuildFieldsClause(secondaryQuery) +
                         " FROM RatingLog inner join UsersAndGroups on RatingLog.UserGUID = UsersAndGroups.GUID " +
                         BuildWhereClause(filterParams) +
-                        BuildOrderByClause(filterParams, sortParams);
+                        // The count query has no order: PostgreSQL refuses one beside count(*).
+                        (secondaryQuery ? string.Empty : BuildOrderByClause(filterParams, sortParams));
             }
             else
             {
