@@ -49,7 +49,7 @@ namespace Tests
             return form;
         }
 
-        private static List<string> Hosts(string body)
+        internal static List<string> Hosts(string body)
         {
             List<string> hosts = new List<string>();
             foreach (Match m in Regex.Matches(body, "</nobr></td><td>([^<]*)</td>"))

@@ -22,14 +22,6 @@ namespace Tests
             new TrafInspAdmin().DBQuery2(APIDBType.tiExternal, string.Format(sql, values), 0, 0, 0, out cancelled, out timedout, out rows);
         }
 
-        private static List<string> Hosts(string body)
-        {
-            List<string> hosts = new List<string>();
-            foreach (Match m in Regex.Matches(body, "</nobr></td><td>([^<]*)</td>"))
-                hosts.Add(m.Groups[1].Value);
-            return hosts;
-        }
-
         private static Dictionary<string, string> Build(int day, string type)
         {
             return new Dictionary<string, string> {
@@ -77,14 +69,14 @@ namespace Tests
                 PortalClient client = Gateway.Authorize(address, user, 0);
                 client.Get("Content-Rating.aspx?DBMode=ext");
                 string body = client.Post("Content-Rating.aspx?DBMode=ext", Build(day, "svTable"));
-                Assert.Equal("ext1.example", Hosts(body)[0]);
-                Assert.Equal(20, Hosts(body).Count);
+                Assert.Equal("ext1.example", ContentRatingPageTests.Hosts(body)[0]);
+                Assert.Equal(20, ContentRatingPageTests.Hosts(body).Count);
                 Assert.Contains("Page$2", body);
                 string external = Chart(client.Post("Content-Rating.aspx?DBMode=ext", Build(day, "svCircle")));
                 client.Get("Content-Rating.aspx");
-                Assert.Equal("ext1.example", Hosts(client.Post("Content-Rating.aspx", Build(day, "svTable")))[0]);
+                Assert.Equal("ext1.example", ContentRatingPageTests.Hosts(client.Post("Content-Rating.aspx", Build(day, "svTable")))[0]);
                 client.Get("Content-Rating.aspx?DBMode=loc");
-                Assert.Equal(new List<string> { "local.example" }, Hosts(client.Post("Content-Rating.aspx?DBMode=loc", Build(day, "svTable"))));
+                Assert.Equal(new List<string> { "local.example" }, ContentRatingPageTests.Hosts(client.Post("Content-Rating.aspx?DBMode=loc", Build(day, "svTable"))));
                 Assert.NotEqual(external, Chart(client.Post("Content-Rating.aspx?DBMode=loc", Build(day, "svCircle"))));
 
                 foreach (string mode in new[] { "ext", "loc" })
