@@ -57,7 +57,7 @@ namespace Tests
             return hosts;
         }
 
-        private static byte[] Chart(string body)
+        internal static byte[] Chart(string body)
         {
             Match m = Regex.Match(body, "src=\"data:image/png;base64,([^\"]*)\"");
             Assert.True(m.Success);

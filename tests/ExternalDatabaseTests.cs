@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Data;
-using System.Text.RegularExpressions;
 using TInsp.Portal.Common.Parameters;
 using TInsp.Portal.DAL.Converters;
 using TInsp.Portal.DAL.DataProviders;
@@ -28,13 +27,6 @@ namespace Tests
                 { "ctl00$MainContent$tbDateStart", string.Format("2025-07-{0:00}", day) },
                 { "ctl00$MainContent$tbDateEnd", string.Format("2025-07-{0:00}", day + 1) },
                 { "ctl00$MainContent$ddlTypeRep", type }, { "ctl00$MainContent$btBuildReport", "Build" } };
-        }
-
-        private static string Chart(string body)
-        {
-            Match m = Regex.Match(body, "src=\"data:image/png;base64,([^\"]*)\"");
-            Assert.True(m.Success, body);
-            return m.Groups[1].Value;
         }
 
         [Theory]
@@ -72,12 +64,12 @@ namespace Tests
                 Assert.Equal("ext1.example", ContentRatingPageTests.Hosts(body)[0]);
                 Assert.Equal(20, ContentRatingPageTests.Hosts(body).Count);
                 Assert.Contains("Page$2", body);
-                string external = Chart(client.Post("Content-Rating.aspx?DBMode=ext", Build(day, "svCircle")));
+                byte[] external = ContentRatingPageTests.Chart(client.Post("Content-Rating.aspx?DBMode=ext", Build(day, "svCircle")));
                 client.Get("Content-Rating.aspx");
                 Assert.Equal("ext1.example", ContentRatingPageTests.Hosts(client.Post("Content-Rating.aspx", Build(day, "svTable")))[0]);
                 client.Get("Content-Rating.aspx?DBMode=loc");
                 Assert.Equal(new List<string> { "local.example" }, ContentRatingPageTests.Hosts(client.Post("Content-Rating.aspx?DBMode=loc", Build(day, "svTable"))));
-                Assert.NotEqual(external, Chart(client.Post("Content-Rating.aspx?DBMode=loc", Build(day, "svCircle"))));
+                Assert.NotEqual(external, ContentRatingPageTests.Chart(client.Post("Content-Rating.aspx?DBMode=loc", Build(day, "svCircle"))));
 
                 foreach (string mode in new[] { "ext", "loc" })
                 {

@@ -85,12 +85,19 @@ namespace TrafInsp
             }
         }
 
+        /// <summary>A command of the SQL with its one parameter @p.</summary>
+        private static SqliteCommand Command(SqliteConnection conn, string sql, string parameter)
+        {
+            SqliteCommand cmd = new SqliteCommand(sql, conn);
+            cmd.Parameters.Add(new SqliteParameter("@p", parameter));
+            return cmd;
+        }
+
         private object Scalar(string sql, string parameter)
         {
             using (SqliteConnection conn = Open())
-            using (SqliteCommand cmd = new SqliteCommand(sql, conn))
+            using (SqliteCommand cmd = Command(conn, sql, parameter))
             {
-                cmd.Parameters.Add(new SqliteParameter("@p", parameter));
                 return cmd.ExecuteScalar();
             }
         }
@@ -197,10 +204,9 @@ namespace TrafInsp
         {
             string[] values = new string[names.Length];
             using (SqliteConnection conn = Open())
-            using (SqliteCommand cmd = new SqliteCommand(
-                "select * from TariffDesc where GUID = (select Tariff from UsersAndGroups where GUID = @p)", conn))
+            using (SqliteCommand cmd = Command(conn,
+                "select * from TariffDesc where GUID = (select Tariff from UsersAndGroups where GUID = @p)", userGuid))
             {
-                cmd.Parameters.Add(new SqliteParameter("@p", userGuid));
                 using (SqliteDataReader reader = cmd.ExecuteReader())
                 {
                     if (!reader.Read())
@@ -229,10 +235,9 @@ namespace TrafInsp
         public IPermissions GetAuthorizedUser(string address)
         {
             using (SqliteConnection conn = Open())
-            using (SqliteCommand cmd = new SqliteCommand(
-                "select UserGUID, PermLevel from Authorizations where Address = @p", conn))
+            using (SqliteCommand cmd = Command(conn,
+                "select UserGUID, PermLevel from Authorizations where Address = @p", address))
             {
-                cmd.Parameters.Add(new SqliteParameter("@p", address));
                 using (SqliteDataReader reader = cmd.ExecuteReader())
                 {
                     if (!reader.Read())

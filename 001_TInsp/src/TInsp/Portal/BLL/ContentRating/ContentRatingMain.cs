@@ -72,10 +72,9 @@ namespace TInsp.Portal.BLL.ContentRating
                 message.IsBlocked = Field(row, "IsBlocked");
                 message.Size = Field(row, "Size");
                 message.Image = message.IsBlocked == "1" ? "~/images/blocked.png" : "~/images/allowed.png";
-                // The gateway keeps times in UTC.
                 string time = Field(row, "Time");
                 message.Time = String.IsNullOrEmpty(time) ? time
-                    : DateTime.SpecifyKind(DateTime.Parse(time, System.Globalization.CultureInfo.InvariantCulture), DateTimeKind.Utc).ToLocalTime().ToString("G");
+                    : TIPortal.CommonUtil.GetLocalDateTimeString(DateTime.Parse(time, System.Globalization.CultureInfo.InvariantCulture));
                 result.Add(message);
             }
             return result;
