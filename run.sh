@@ -38,7 +38,9 @@ http {
     }
 }
 CONF
-    fastcgi-mono-server4 /applications=/portal:$ROOT/web /socket=tcp:127.0.0.1:$fcgi > "$run/fastcgi.log" 2>&1 &
+    # Mono's Uri.TryCreate(..., UriKind.RelativeOrAbsolute) takes "/path" for an absolute file:// URI
+    # unless this is set; with it, Logoff.aspx accepts "/portal/..." and "~/..." Redirect targets.
+    MONO_URI_DOTNETRELATIVEORABSOLUTE=true fastcgi-mono-server4 /applications=/portal:$ROOT/web /socket=tcp:127.0.0.1:$fcgi > "$run/fastcgi.log" 2>&1 &
     echo $! > "$run/fastcgi.pid"
     nginx -c "$run/nginx.conf" &
     echo $! > "$run/nginx.pid.bg"

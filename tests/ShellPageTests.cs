@@ -100,7 +100,7 @@ namespace Tests
         }
 
         [Theory]
-        [InlineData("?Redirect=auinfo.aspx", "auinfo.aspx")]
+        [InlineData("?Redirect=~/auinfo.aspx", "/portal/auinfo.aspx")]
         [InlineData("?Redirect=//example.com/x", "/portal/Default.aspx")]
         [InlineData("", "/portal/Default.aspx")]
         public void LogoffDropsAuthorizationAndRedirects(string query, string target)
