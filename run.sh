@@ -1,8 +1,8 @@
 #!/bin/bash
 # ./run.sh start : builds the portal and serves it at http://127.0.0.1:8080/portal/default.aspx
 #                  with the gateway stand-in's database web/App_Data/gateway.db.
-# ./run.sh test  : builds everything, serves the portal on 127.0.0.1:8181 with a fresh gateway
-#                  database, runs all tests and stops the portal.
+# ./run.sh test  : builds everything, serves the portal on 127.0.0.1:8181 (at /portal and at the
+#                  site root) with a fresh gateway database, runs all tests and stops the portal.
 set -e
 cd "$(dirname "$0")"
 ROOT=$PWD
@@ -11,9 +11,10 @@ build() {
     dotnet build TIPortal.csproj -nologo -v q
 }
 
-# serve PORT RUNDIR: fastcgi-mono-server4 behind nginx, both on 127.0.0.1.
+# serve PORT RUNDIR [APPS]: fastcgi-mono-server4 behind nginx, both on 127.0.0.1; APPS adds
+# more virtual directories of the web root (",/:$ROOT/web" also serves it at the site root).
 serve() {
-    local port=$1 run=$2 fcgi=$(($1 + 1000))
+    local port=$1 run=$2 apps=$3 fcgi=$(($1 + 1000))
     mkdir -p "$run"
     cat > "$run/nginx.conf" <<CONF
 daemon off;
@@ -40,7 +41,7 @@ http {
 CONF
     # Mono's Uri.TryCreate(..., UriKind.RelativeOrAbsolute) takes "/path" for an absolute file:// URI
     # unless this is set; with it, Logoff.aspx accepts "/portal/..." and "~/..." Redirect targets.
-    MONO_URI_DOTNETRELATIVEORABSOLUTE=true fastcgi-mono-server4 /applications=/portal:$ROOT/web /socket=tcp:127.0.0.1:$fcgi > "$run/fastcgi.log" 2>&1 &
+    MONO_URI_DOTNETRELATIVEORABSOLUTE=true fastcgi-mono-server4 /applications=/portal:$ROOT/web$apps /socket=tcp:127.0.0.1:$fcgi > "$run/fastcgi.log" 2>&1 &
     echo $! > "$run/fastcgi.pid"
     nginx -c "$run/nginx.conf" &
     echo $! > "$run/nginx.pid.bg"
@@ -108,7 +109,7 @@ test)
     databases "$RUN"
     export MARIADB_CONNECTION="Server=127.0.0.1;Port=3406;Database=gateway;User ID=portal;Password=portal"
     export POSTGRESQL_CONNECTION="Host=127.0.0.1;Port=5433;Database=gateway;Username=postgres"
-    serve 8181 "$RUN"
+    serve 8181 "$RUN" ",/:$ROOT/web"
     mono "$(ls -d ~/.nuget/packages/xunit.runner.console/2.9.3)/tools/net472/xunit.console.exe" \
         tests/bin/Tests.dll -parallel none -xml "$RUN/results.xml" || status=$?
     sed -n 's/.*<assembly .* passed="\([0-9]*\)" failed="\([0-9]*\)".*/\1 passed, \2 failed/p' "$RUN/results.xml"

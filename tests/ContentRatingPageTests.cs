@@ -1,6 +1,9 @@
 using System;
 using System.Collections.Generic;
 using System.Text.RegularExpressions;
+using TInsp.Portal.Common;
+using TInsp.Portal.Common.Parameters;
+using TInsp.Portal.DAL.DataProviders;
 using Xunit;
 
 namespace Tests
@@ -70,9 +73,11 @@ namespace Tests
         public void TableListsTheUsersRequestsOfThePeriod()
         {
             PortalClient client = UserWithRows("127.0.0.40", "{00000000-0000-0000-0000-0000000000C1}", 1, 0);
+            Gateway.Execute("insert into RatingLog values ('C1D', 0, 6, '2025-03-01 10:04:00', @p0, 'a<b>.example', 'News', 0, 'Office', 10, 1)",
+                "{00000000-0000-0000-0000-0000000000C1}");
             string body = client.Post(Page, Build(1));
             Assert.Contains("gateway - My content rating", body);
-            Assert.Equal(new List<string> { "unknown.org", "play.games.com", "пример.рф" }, Hosts(body));
+            Assert.Equal(new List<string> { "a&lt;b&gt;.example", "unknown.org", "play.games.com", "пример.рф" }, Hosts(body));
             Assert.Contains("<td>Test user</td><td><img src=\"images/blocked.png\" /></td>", body);
             Assert.Contains("<td>play.games.com</td><td>DrWeb</td><td>Games</td><td>Kids</td><td>Blocked</td>", body);
             Assert.Contains("<td>пример.рф</td><td>Kaspersky</td><td>News</td><td>Office</td><td></td>", body);
@@ -119,6 +124,7 @@ namespace Tests
             string body = client.Post(Page, Build(4, "ddlTypeRep", "svGisto"));
             byte[] bar = Chart(body);
             Assert.Contains("<span class=\"tabs_active\">Top 10 categories</span>", body);
+            Assert.Equal(bar, Chart(client.Post(Page, Form("btnHostClear", "x"))));
             body = client.Post(Page, Form("__EVENTTARGET", "ctl00$MainContent$Tabs", "__EVENTARGUMENT", "2"));
             Assert.Contains("<span class=\"tabs_active\">Pie chart</span>", body);
             Assert.Contains("<option selected=\"selected\" value=\"svCircle\">", body);
@@ -144,6 +150,22 @@ namespace Tests
             Assert.Matches("<span id=\"ctl00_MainContent_lblErrorMessage\" class=\"error\">[^<]*no such table: RatingLog", body);
             Assert.DoesNotContain("ctl00_MainContent_dataPanel", body);
             Assert.Contains("There is no data for this period.", client.Post(Page, Build(25)));
+        }
+
+        [Fact]
+        public void SortOutsideTheColumnListFallsBackToTime()
+        {
+            string user = "{00000000-0000-0000-0000-0000000000C6}";
+            UserWithRows("127.0.0.47", user, 6, 0);
+            Gateway.Request("");
+            DateTime start = new DateTime(2025, 3, 6, 0, 0, 0, DateTimeKind.Utc).ToLocalTime();
+            OutputParams output = new ContentRating(new AdditionalParams(), start, start.AddDays(1)).GetData(new ContentRatingParams {
+                FilterParams = new ContentRatingFilterParams { DateStart = start, DateEnd = start.AddDays(1), ReportType = "svTable", UserGUID = user },
+                SortParams = new SortParams { SortExpression = "Engine", SortDirection = "Descending" }, AdditionalParams = new AdditionalParams() });
+            List<string> hosts = new List<string>();
+            foreach (System.Data.DataRow row in output.Dataset.Tables[0].Rows)
+                hosts.Add((string)row["Host"]);
+            Assert.Equal(new List<string> { "unknown.org", "play.games.com", "xn--e1afmkfd.xn--p1ai" }, hosts);
         }
 
         [Fact]

@@ -102,6 +102,16 @@ namespace Tests
             Assert.Equal("(RatingLog.ServerID = 1)", postgre.WhereServerID("RatingLog"));
             DateTime time = new DateTime(2025, 7, 1, 10, 30, 0, DateTimeKind.Utc).ToLocalTime();
             Assert.Equal("2025-07-01 10:30:00", mssql.DateTimeToSqlString(time));
+            System.Globalization.CultureInfo culture = System.Threading.Thread.CurrentThread.CurrentCulture;
+            System.Threading.Thread.CurrentThread.CurrentCulture = new System.Globalization.CultureInfo("fi-FI");
+            try
+            {
+                Assert.Equal("2025-07-01 10:30:00", mssql.DateTimeToSqlString(time));
+            }
+            finally
+            {
+                System.Threading.Thread.CurrentThread.CurrentCulture = culture;
+            }
             Assert.Equal(mssql.DateTimeToSqlString(time), mysql.DateTimeToSqlString(time));
             Assert.Equal(mssql.DateTimeToSqlString(time), postgre.DateTimeToSqlString(time));
             Assert.Equal("dbo.Max(a, b)", mssql.GetMaxFunc("a", "b"));

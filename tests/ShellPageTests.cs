@@ -61,6 +61,8 @@ namespace Tests
             string body = new PortalClient("127.0.0.24").Get("getAgent.aspx");
             Assert.NotEqual(MenuItem(body, "Home"), MenuItem(body, "Download agent"));
             Assert.Equal(MenuItem(body, "Home"), MenuItem(body, "Login information"));
+            body = new PortalClient("127.0.0.24").Get("/getAgent.aspx");
+            Assert.NotEqual(MenuItem(body, "Home"), MenuItem(body, "Download agent"));
         }
 
         [Fact]
@@ -92,10 +94,10 @@ namespace Tests
         {
             PortalClient client = new PortalClient("127.0.0.27");
             string body = client.Get("WebAg.aspx");
-            Assert.Contains("'/user/tiagent.xml?Request=0&amp;RespAll=1&amp;RespHint=1', '_blank'", body);
+            Assert.Contains("'/user/tiagent.xml?Request=0&RespAll=1&RespHint=1', '_blank'", body);
             Assert.Contains("+ 'default.aspx'", body);
             body = client.Get("WebAg.aspx?Targ=1");
-            Assert.Contains("'_self'", body);
+            Assert.Contains("'/user/tiagent.xml?Request=0&RespAll=1&RespHint=1', '_self'", body);
             Assert.DoesNotContain("'_blank'", body);
         }
 

@@ -149,6 +149,10 @@ namespace Tests
             Assert.Equal(0, query.GetData().Tables[0].Rows.Count);
             Assert.Contains("no such table: NoSuchTable", reported);
             Assert.Contains("no such table: NoSuchTable", query.EmptyDataText());
+            query = new Query("select * from \"<b>NoSuchTable</b>\"", false);
+            query.OnQueryError += (sender, e) => { };
+            query.GetData();
+            Assert.Contains("no such table: &lt;b&gt;NoSuchTable&lt;/b&gt;", query.EmptyDataText());
 
             query = new Query("select * from NoSuchTable", true);
             Assert.Null(query.DoQuery(null, 0, 0));

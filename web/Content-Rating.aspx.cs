@@ -179,7 +179,7 @@ public class uiContentRating : BasePages.BasePage
 						{
 							dataPanel.Visible = false;
 							errorPanel.Visible = true;
-							lblErrorMessage.Text = message.Text;
+							lblErrorMessage.Text = HttpUtility.HtmlEncode(message.Text);
 						}
 						else
 							ShowData();
@@ -420,7 +420,7 @@ public class uiContentRating : BasePages.BasePage
             e.Row.Cells[2].Text = String.Format("<nobr>{0}</nobr>", e.Row.Cells[2].Text);
             string host = (string)DataBinder.Eval(e.Row.DataItem, "Host");
             host = tyService.IDNToUnicode(host);
-            e.Row.Cells[3].Text = host;
+            e.Row.Cells[3].Text = HttpUtility.HtmlEncode(host);
 
             // The cell holds the numeric engine type, and int.Parse throws if it is not a number.
             e.Row.Cells[4].Text =
@@ -495,11 +495,13 @@ public class uiContentRating : BasePages.BasePage
 
     #region ccCSG_RenderGraph
     /// <summary>
-    /// Shared by the bar and pie controls. It relies on GetGraphData having filled graphMessages
-    /// during this request; if it has not, graphMessages is null and this throws.
+    /// Shared by the bar and pie controls. It uses the graphMessages that GetGraphData filled
+    /// during this request, and calls GetGraphData itself when no build has done so.
     /// </summary>
     protected void ccCSG_RenderGraph(ZedGraphWeb webObject, System.Drawing.Graphics g, MasterPane pane)
     {
+        if (graphMessages == null)
+            GetGraphData();
         int iCount = 0;
         if (graphMessages.Count < 10)
             iCount = graphMessages.Count;

@@ -76,12 +76,13 @@ public partial class MasterPage: System.Web.UI.MasterPage
         CopyRight.Text = Resources.tiportal.CopyRight;
 
         // Set Menu
-        string appVirtualPath = HostingEnvironment.ApplicationVirtualPath.ToLower();
+        string appVirtualPath = HostingEnvironment.ApplicationVirtualPath.TrimEnd('/').ToLower();
 
-        // This turns the request path into the "~/..." form used by the menu's ref attributes. For
-        // example, app "/portal" and path "/portal/Users.aspx" give "~/Users.aspx".
-        strPageName = Request.Path;
-        if (strPageName.StartsWith(appVirtualPath))
+        // This turns the request's file path into the "~/..." form used by the menu's ref
+        // attributes. For example, app "/portal" and path "/portal/Users.aspx" give "~/Users.aspx",
+        // as do app "/" and path "/Users.aspx".
+        strPageName = Request.FilePath;
+        if (strPageName.StartsWith(appVirtualPath, StringComparison.OrdinalIgnoreCase))
         {
             strPageName = strPageName.Remove(0, appVirtualPath.Length);
         }

@@ -30,7 +30,7 @@ public partial class WebAg : System.Web.UI.Page, IRequiresSessionState
             // last 10 characters of the URL are cut off, which is the length of "WebAg.aspx", so
             // this works only while the URL ends with that name.
             sb.Append(@"
-  win = window.open('/user/tiagent.xml?Request=0&amp;RespAll=1&amp;RespHint=1', '_blank', 'resizable=yes,scrollbars=yes,status=no,toolbar=no,directories=no,menubar=no,width=450,height=250,left=100,top=100');
+  win = window.open('/user/tiagent.xml?Request=0&RespAll=1&RespHint=1', '_blank', 'resizable=yes,scrollbars=yes,status=no,toolbar=no,directories=no,menubar=no,width=450,height=250,left=100,top=100');
   if (!win)
       alert('" + Resources.tiportal.Form_PopupBlockedMes + @"');
   loc_len = location.href.length;
@@ -41,7 +41,7 @@ public partial class WebAg : System.Web.UI.Page, IRequiresSessionState
         {
             // In this branch the agent request replaces the current page instead of opening a
             // popup.
-            sb.Append("win = window.open('/user/tiagent.xml?Request=0&amp;RespAll=1&amp;RespHint=1', '_self', 'resizable=yes,scrollbars=yes,status=no,toolbar=no,directories=no,menubar=no,width=450,height=250,left=100,top=100');");
+            sb.Append("win = window.open('/user/tiagent.xml?Request=0&RespAll=1&RespHint=1', '_self', 'resizable=yes,scrollbars=yes,status=no,toolbar=no,directories=no,menubar=no,width=450,height=250,left=100,top=100');");
         }
 
         // Passing true makes ASP.NET add the script tags. The "LoadWinFunc" key lets the script be

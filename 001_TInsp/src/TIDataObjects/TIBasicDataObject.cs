@@ -75,7 +75,7 @@ namespace TIDataObjects
 
             for (int i = 0; i < len; i++)
             {
-                if ((i + lenGUID + 1 < len) | (i + 6 + 1 < len))
+                if ((i + lenGUID + 1 < len) | (i + 6 <= len))
                     if ((i + lenGUID + 1 < len) && (SQLQuery.Substring(i, 2) == "'{") && (GetDBType() != APIDBType.tiExternal))
                     {
                         if (SQLQuery.Substring(i + lenGUID, 2) == "}'")
@@ -86,7 +86,7 @@ namespace TIDataObjects
                         else
                             tmp += SQLQuery[i];
                     }
-                    else if ((i + 6 + 1 < len) && (SQLQuery.Substring(i, 6).ToUpper() == "\"GUID\""))
+                    else if ((i + 6 <= len) && (SQLQuery.Substring(i, 6).ToUpper() == "\"GUID\""))
                     {
                         tmp += "\"_GUID_GUID\"";
                         i = i + 6 - 1;
@@ -345,10 +345,10 @@ namespace TIDataObjects
                 ctr.Text = "<div align='center'>";
                 switch (dataObject.queryResult)
                 {
-                    // The error text is put into the label as it stands.
+                    // The error text is HTML-encoded into the label.
                     case QueryResult.Error:
                         ctr.ForeColor = System.Drawing.Color.Red;
-                        ctr.Text += dataObject.errorStr;
+                        ctr.Text += System.Web.HttpUtility.HtmlEncode(dataObject.errorStr);
                         break;
                     case QueryResult.Cancel:
                         ctr.ForeColor = System.Drawing.Color.Red;

@@ -74,9 +74,9 @@ namespace TInsp.Portal.DAL.Converters
             string format = "yyyy-MM-dd HH:mm:ss";
             if (IsGMTTimeInDB)
             {
-                return datetime.ToUniversalTime().ToString(format);
+                return datetime.ToUniversalTime().ToString(format, System.Globalization.CultureInfo.InvariantCulture);
             }
-            return datetime.ToString(format);
+            return datetime.ToString(format, System.Globalization.CultureInfo.InvariantCulture);
         }
 
         public override string GetMaxFunc(string argument1, string argument2)

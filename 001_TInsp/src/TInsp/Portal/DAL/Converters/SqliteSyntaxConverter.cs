@@ -45,9 +45,9 @@ namespace TInsp.Portal.DAL.Converters
 
 			if (IsGMTTimeInDB)
 			{
-				return datetime.ToUniversalTime().ToString(format);
+				return datetime.ToUniversalTime().ToString(format, System.Globalization.CultureInfo.InvariantCulture);
 			}
-            return datetime.ToString(format);
+            return datetime.ToString(format, System.Globalization.CultureInfo.InvariantCulture);
         }
 
         public override string GetMaxFunc(string argument1, string argument2)

@@ -161,8 +161,8 @@ namespace TInsp.Portal.DAL.DataProviders
         /// <returns></returns>
         private string BuildOrderByClause(ContentRatingFilterParams filterParams, SortParams sortParams)
         {
-            // Only the listed sort expressions add a column. Any other value leaves a bare " order
-            // by " with just the direction appended.
+            // Only the listed sort expressions add their column. Any other value, such as Engine,
+            // sorts by Time.
             string OrderByClause = " order by ";
             string direction = GetSortDirection(sortParams.SortDirection);
 
@@ -193,6 +193,9 @@ namespace TInsp.Portal.DAL.DataProviders
 
                 if (sortParams.SortExpression == "RequestCount")
                     OrderByClause += " RequestCount " + direction;
+
+                if (OrderByClause == " order by ")
+                    OrderByClause += " Time " + direction;
             }
 
             return OrderByClause;

@@ -121,12 +121,22 @@ namespace TInsp.Portal.DAL.DataProviders
         private string BuildOrderByClause(SMTPTraceFilterParams traceParams)
         {
             // Anything that fails the whitelist falls back to Time, so the clause is never empty.
+            // The rule field takes the converter's brackets, as in the select list.
             string sortExpression = traceParams.SortParams.SortExpression;
             if (!IsSortExpressionAllowed(sortExpression))
             {
                 sortExpression = "Time";
             }
-            return " order by " + sortExpression;
+            string[] terms = sortExpression.Split(',');
+            for (int i = 0; i < terms.Length; i++)
+            {
+                string[] parts = terms[i].Split(new[] { ' ', '\t', '\r', '\n' }, StringSplitOptions.RemoveEmptyEntries);
+                if (string.Equals(parts[0].Trim('"', '[', ']', '`'), "rule", StringComparison.OrdinalIgnoreCase))
+                {
+                    terms[i] = _converter.GetOpeningBracket() + "rule" + _converter.GetClosingBracket() + (parts.Length == 2 ? " " + parts[1] : "");
+                }
+            }
+            return " order by " + string.Join(",", terms);
         }
 
         /// <summary>
