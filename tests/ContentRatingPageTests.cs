@@ -162,10 +162,7 @@ namespace Tests
             OutputParams output = new ContentRating(new AdditionalParams(), start, start.AddDays(1)).GetData(new ContentRatingParams {
                 FilterParams = new ContentRatingFilterParams { DateStart = start, DateEnd = start.AddDays(1), ReportType = "svTable", UserGUID = user },
                 SortParams = new SortParams { SortExpression = "Engine", SortDirection = "Descending" }, AdditionalParams = new AdditionalParams() });
-            List<string> hosts = new List<string>();
-            foreach (System.Data.DataRow row in output.Dataset.Tables[0].Rows)
-                hosts.Add((string)row["Host"]);
-            Assert.Equal(new List<string> { "unknown.org", "play.games.com", "xn--e1afmkfd.xn--p1ai" }, hosts);
+            Assert.Equal(new List<string> { "unknown.org", "play.games.com", "xn--e1afmkfd.xn--p1ai" }, SMTPTraceTests.Column(output, "Host"));
         }
 
         [Fact]

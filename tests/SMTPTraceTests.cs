@@ -41,7 +41,7 @@ namespace Tests
             });
         }
 
-        private static List<string> Column(OutputParams output, string column)
+        internal static List<string> Column(OutputParams output, string column)
         {
             List<string> values = new List<string>();
             foreach (DataRow row in output.Dataset.Tables[0].Rows)
