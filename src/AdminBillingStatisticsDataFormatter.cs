@@ -179,8 +179,8 @@ public class AdminBillingStatisticsDataFormatter
             if ((eventType & (int)BillingEventTypes.BL_ET_OfflineCashAdded) == (int)BillingEventTypes.BL_ET_OfflineCashAdded)
                 index = (int)BillingEventTypes.BL_ET_OfflineCashAdded;
             else
-                if ((eventType & (int)BillingEventTypes.BL_ET_EverladingAccountsPrivele8gePartlyCostEditing) == (int)BillingEventTypes.BL_ET_EverladingAccountsPrivele8gePartlyCostEditing)
-                    index = (int)BillingEventTypes.BL_ET_EverladingAccountsPrivele8gePartlyCostEditing;
+                if ((eventType & (int)BillingEventTypes.BL_ET_EverladingAccountsPrivelegePartlyCostEditing) == (int)BillingEventTypes.BL_ET_EverladingAccountsPrivelegePartlyCostEditing)
+                    index = (int)BillingEventTypes.BL_ET_EverladingAccountsPrivelegePartlyCostEditing;
                 else
                     if ((eventType & (int)BillingEventTypes.BL_ET_BalanceResetted) == (int)BillingEventTypes.BL_ET_BalanceResetted)
                         index = (int)BillingEventTypes.BL_ET_BalanceResetted;

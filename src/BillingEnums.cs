@@ -14,7 +14,7 @@ public enum BillingEventTypes
     BL_ET_GeneralInfoChanged = 32,
     BL_ET_CashAdded = 64,
     BL_ET_BalanceResetted = 128,
-    BL_ET_EverladingAccountsPrivele8gePartlyCostEditing = 256,
+    BL_ET_EverladingAccountsPrivelegePartlyCostEditing = 256,
     BL_ET_ExternalCashAdded = 512,
     BL_ET_OfflineCashAdded = 1024
 }

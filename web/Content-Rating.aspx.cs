@@ -412,14 +412,14 @@ public class uiContentRating : BasePages.BasePage
     {
         if (e.Row.RowType == DataControlRowType.DataRow)
         {
-            ITrafInspAdmin tyService =  TrafInsp.TIIdentity.Current.TIService();
+            ITrafInspAdmin tiService =  TrafInsp.TIIdentity.Current.TIService();
 
             System.Web.UI.WebControls.Image img = new System.Web.UI.WebControls.Image();
             img.ImageUrl =  (string)DataBinder.Eval(e.Row.DataItem, "Image");
             e.Row.Cells[1].Controls.Add(img);
             e.Row.Cells[2].Text = String.Format("<nobr>{0}</nobr>", e.Row.Cells[2].Text);
             string host = (string)DataBinder.Eval(e.Row.DataItem, "Host");
-            host = tyService.IDNToUnicode(host);
+            host = tiService.IDNToUnicode(host);
             e.Row.Cells[3].Text = HttpUtility.HtmlEncode(host);
 
             // The cell holds the numeric engine type, and int.Parse throws if it is not a number.

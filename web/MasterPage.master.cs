@@ -245,8 +245,8 @@ public partial class MasterPage: System.Web.UI.MasterPage
 
         if (res == null)
         {
-            XmlAttribute imagerefTitle = xmlNode.Attributes["title"];
-            Title = imagerefTitle == null ? null : imagerefTitle.Value;
+            XmlAttribute titleAttribute = xmlNode.Attributes["title"];
+            Title = titleAttribute == null ? null : titleAttribute.Value;
         }
         else
         {

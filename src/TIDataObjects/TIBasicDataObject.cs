@@ -262,10 +262,10 @@ namespace TIDataObjects
 
             public override StringReader DoQuery(string sortExpression, int startRowIndex, int maximumRows)
             {
-                StringReader duRes = base.DoQuery(sortExpression, startRowIndex, maximumRows);
+                StringReader res = base.DoQuery(sortExpression, startRowIndex, maximumRows);
                 parent.queryResult = this.queryResult;
                 parent.errorStr = this.errorStr;
-                return duRes;
+                return res;
             }
 
             protected override APIDBType GetDBType()

@@ -111,16 +111,16 @@ namespace TIDataObjects
 
         protected string GetSelGroupsQuery(ListItem liSelGr)
         {
-            string strSelGggr = liSelGr.Attributes["VirtCntGuid"];
-            ListItem liSgr = _licSelectedCounters.FindByValue(strSelGggr);
+            string strSelGrCntGuid = liSelGr.Attributes["VirtCntGuid"];
+            ListItem liSgr = _licSelectedCounters.FindByValue(strSelGrCntGuid);
             string strSelGrQuery = @"Select 
-                     " + _dc.SQLGuidValueToString(strSelGggr) + @" as ""GUID"", '" + liSgr.Text.Replace("'", "''") + String.Format(@"' as ""DisplayName"", coalesce(Sum({0}RxBytes{1}), 0) as ""RxBytes"", coalesce(Sum({0}TxBytes{1}), 0) as ""TxBytes"", 
+                     " + _dc.SQLGuidValueToString(strSelGrCntGuid) + @" as ""GUID"", '" + liSgr.Text.Replace("'", "''") + String.Format(@"' as ""DisplayName"", coalesce(Sum({0}RxBytes{1}), 0) as ""RxBytes"", coalesce(Sum({0}TxBytes{1}), 0) as ""TxBytes"", 
                      coalesce(Sum({0}CacheBytes{1}), 0) as ""CacheBytes"", coalesce(Sum({0}RxMailBytes{1}), 0) as ""RxMailBytes"", coalesce(Sum({0}TxMailBytes{1}), 0) as ""TxMailBytes"", 
                      coalesce(Sum({0}BillTraffic{1}), 0) as ""BillTraffic"", coalesce(Sum({0}MoneyTraffic{1}), 0) as ""MoneyTraffic"", coalesce(Sum({0}MoneyTime{1}), 0) as ""MoneyTime"" 
                   from 
                     (", _dc.GetOpeningBracket(), _dc.GetClosingBracket());
 
-            if (strSelGggr == "{04148472-37F5-4B8C-AE21-DC56C255D862}" || strSelGggr == "{13C1DB6B-5E3C-4994-AF15-D439E826DB75}")
+            if (strSelGrCntGuid == "{04148472-37F5-4B8C-AE21-DC56C255D862}" || strSelGrCntGuid == "{13C1DB6B-5E3C-4994-AF15-D439E826DB75}")
             {
                 if (TIIdentity.Current.PermLevel == APIPermLevel.PermLevel_AdminUser)
                 {

@@ -22,11 +22,11 @@ namespace TIPortal
             object varRetOfMeth = null;
             if (Obj != null)
             {
-                Type type1 = Obj.GetType();
-                PropertyInfo info1 = type1.GetProperty(Name);
-                if (info1 != null)
+                Type type = Obj.GetType();
+                PropertyInfo property = type.GetProperty(Name);
+                if (property != null)
                 {
-                    varRetOfMeth = info1.GetValue(Obj, index);
+                    varRetOfMeth = property.GetValue(Obj, index);
                 }
             }
             return varRetOfMeth;
@@ -46,11 +46,11 @@ namespace TIPortal
             Boolean blnRetOfMeth = false;
             if (Obj != null)
             {
-                Type type1 = Obj.GetType();
-                PropertyInfo info1 = type1.GetProperty(Name);
-                if (info1 != null)
+                Type type = Obj.GetType();
+                PropertyInfo property = type.GetProperty(Name);
+                if (property != null)
                 {
-                    info1.SetValue(Obj, Value, index);
+                    property.SetValue(Obj, Value, index);
                     blnRetOfMeth = true;
                 }
             }
@@ -62,9 +62,9 @@ namespace TIPortal
         /// </summary>
         public static object InvokeMethod(object Obj, string MethodName, Object[] Params)
         {
-            Type type1 = Obj.GetType();
-            MethodInfo info1 = type1.GetMethod(MethodName);
-            return info1.Invoke(Obj, Params);
+            Type type = Obj.GetType();
+            MethodInfo method = type.GetMethod(MethodName);
+            return method.Invoke(Obj, Params);
         }
     }
 }

@@ -153,20 +153,20 @@ namespace TInsp.Portal.DAL
             // brace, quote) is wrapped in StrToGUID(...), except on the external database. A
             // quoted "GUID" column becomes "_GUID_GUID". Only positions with at least 40
             // characters left are examined, and the tail is copied as is.
-            int LenSQLTime = 38;
+            int lenGUID = 38;
             string ret = "";
             for (int i = 0, len = SQLQuery.Length; i < len; i++)
             {
-                if (i + LenSQLTime + 1 < len)
+                if (i + lenGUID + 1 < len)
                 {
                     if (SQLQuery.Substring(i, 2) == "'{" & GetDBType() != TrafInsp.APIDBType.tiExternal)
                     {
-                        if (SQLQuery.Substring(i + LenSQLTime, 2) == "}'")
+                        if (SQLQuery.Substring(i + lenGUID, 2) == "}'")
                         {
                             // Substring(i, 40) keeps both quotes inside the call.
-                            ret = ret + "StrToGUID(" + SQLQuery.Substring(i, LenSQLTime + 2) + ")";
+                            ret = ret + "StrToGUID(" + SQLQuery.Substring(i, lenGUID + 2) + ")";
                             // skip already analyzed SQL text 
-                            i = i + LenSQLTime + 1;
+                            i = i + lenGUID + 1;
                         }
                         else
                             // it is regular substring

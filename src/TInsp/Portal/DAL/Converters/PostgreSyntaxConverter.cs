@@ -14,10 +14,10 @@ namespace TInsp.Portal.DAL.Converters
         public PostgreSyntaxConverter() : base()
         {
             IsExternalDB = true;
-            ITrafInspAdmin tyService = TIIdentity.Current.TIService();
+            ITrafInspAdmin tiService = TIIdentity.Current.TIService();
             // ServerID is added to WHERE text without quoting, so it must be filled here before
             // any query is built.
-            tyService.GetExtDBInfo(out ServerID, out TIServerDisplayName);
+            tiService.GetExtDBInfo(out ServerID, out TIServerDisplayName);
             ExternalDBType = APIDBExtType.DBExtType_PostgreSQL;
         }
 

@@ -79,21 +79,21 @@ namespace TInsp.Portal.DAL.DataProviders
 
             _itemsCount = recordsCount;
 
-            OutputParams outPut = new OutputParams();
+            OutputParams output = new OutputParams();
             // A count of -1 as well as 0 means no data. Messages are passed on in both cases.
             if (recordsCount != 0 && recordsCount != -1)
             {
-                outPut.IsDataAvailable = true;
-                outPut.Dataset = ds;
-                outPut.ItemsCount = recordsCount;
-                outPut.Messages = this.messages;
+                output.IsDataAvailable = true;
+                output.Dataset = ds;
+                output.ItemsCount = recordsCount;
+                output.Messages = this.messages;
             }
             else
             {
-                outPut.IsDataAvailable = false;
-                outPut.Messages = this.messages;
+                output.IsDataAvailable = false;
+                output.Messages = this.messages;
             }
-            return outPut;
+            return output;
         }
 
 
@@ -125,12 +125,12 @@ namespace TInsp.Portal.DAL.DataProviders
         /// <returns></returns>
         private string BuildSelectClause(ContentRatingFilterParams filterParams, SortParams sortParams, bool secondaryQuery)
         {
-            string querry;
+            string query;
 
             //Choose the query type 
             if (filterParams.ReportType == "svTable")
             {
-                querry =
+                query =
                         "SELECT " +
                             BuildFieldsClause(secondaryQuery) +
                         " FROM RatingLog inner join UsersAndGroups on RatingLog.UserGUID = UsersAndGroups.GUID " +
@@ -140,7 +140,7 @@ namespace TInsp.Portal.DAL.DataProviders
             }
             else
             {
-                querry =
+                query =
                         "SELECT ContentCategory.DisplayName as ContentName, Sum(RatingLog.RequestCount) as RequestCount " +
                         "FROM RatingLog " +
                         "inner  join RatingItem on RatingItem.LogRef = RatingLog.GUID " +
@@ -148,7 +148,7 @@ namespace TInsp.Portal.DAL.DataProviders
                         BuildWhereClause(filterParams) +
                         " group by ContentId, ContentCategory.DisplayName order by RequestCount desc";
             }
-            return querry;
+            return query;
             }
 
 
