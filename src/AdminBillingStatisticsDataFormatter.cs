@@ -79,10 +79,9 @@ public class AdminBillingStatisticsDataFormatter
                 {
                     if (attr.Name == "Time")
                     {
-                        string s = attr.Value;
                         // DateTime.Parse uses the current culture, so the stored time text must
                         // match it or this throws.
-                        attr.Value = TIPortal.CommonUtil.GetLocalDateTimeString(DateTime.Parse(s));
+                        attr.Value = TIPortal.CommonUtil.GetLocalDateTimeString(DateTime.Parse(attr.Value));
                     }
 
                     if (attr.Name == "BillState" && !string.IsNullOrEmpty(attr.Value))
@@ -104,22 +103,19 @@ public class AdminBillingStatisticsDataFormatter
 
                     if (attr.Name == "Balance" && !string.IsNullOrEmpty(attr.Value))
                     {
-                        string val = attr.Value;
-                        double v = double.Parse(val);
+                        double v = double.Parse(attr.Value);
                         attr.Value = v.ToString(Resources.tiportal.CurFormatString) + " " + curr;
                     }
 
                     if (attr.Name == "Cash" && !string.IsNullOrEmpty(attr.Value))
                     {
-                        string val = attr.Value;
-                        double v = double.Parse(val);
+                        double v = double.Parse(attr.Value);
                         attr.Value = v.ToString(Resources.tiportal.CurFormatString) + " " + curr;
                     }
 
                     if (attr.Name == "MoneyTraffic" && !string.IsNullOrEmpty(attr.Value))
                     {
-                        string val = attr.Value;
-                        double v = double.Parse(val);
+                        double v = double.Parse(attr.Value);
                         attr.Value = v.ToString(Resources.tiportal.CurFormatString) + " " + curr;
                     }
 
@@ -129,8 +125,7 @@ public class AdminBillingStatisticsDataFormatter
                     {
                         if (!string.IsNullOrEmpty(attr.Value))
                         {
-                            string val = attr.Value;
-                            double v = double.Parse(val);
+                            double v = double.Parse(attr.Value);
                             if (v > 0)
                                 attr.Value = v.ToString(Resources.tiportal.CurFormatString) + " " + curr;
                             else
@@ -144,23 +139,21 @@ public class AdminBillingStatisticsDataFormatter
 
                     if (attr.Name == "ChangeFlag" && !string.IsNullOrEmpty(attr.Value))
                     {
-                        string val = attr.Value;
-                        attr.Value = GetChangeFlag(int.Parse(val), blockReason, billState, _currentUser, addCash, date1, date2);
+                        attr.Value = GetChangeFlag(int.Parse(attr.Value), blockReason, billState, _currentUser, addCash, date1, date2);
                     }
 
                     if (attr.Name == "AdminNote" && !string.IsNullOrEmpty(attr.Value))
                     {
                         // A leading "!" is dropped from AdminNote before display. For example,
                         // "!late payment" becomes "late payment".
-                        bool startWith = attr.Value.StartsWith("!");
-                        if (startWith)
+                        if (attr.Value.StartsWith("!"))
                             attr.Value = attr.Value.Substring(1);
                     }
                 }
             }
         }
 
-        return doc.InnerXml.ToString();
+        return doc.InnerXml;
     }
 
     /// <summary>

@@ -30,8 +30,7 @@ public class AntiVirusStatisticsDataFormatter
                     {
                         if (attr.Name == "Time" && !string.IsNullOrEmpty(attr.Value))
                         {
-                            string sDate = attr.Value;
-                            DateTime dt = DateTime.Parse(sDate);
+                            DateTime dt = DateTime.Parse(attr.Value);
                             dt = dt.ToLocalTime();
                             attr.Value = dt.ToShortDateString() + " " + dt.ToShortTimeString();
                         }
@@ -85,6 +84,6 @@ public class AntiVirusStatisticsDataFormatter
                 }
             }
         }
-        return doc.InnerXml.ToString();
+        return doc.InnerXml;
     }
 }

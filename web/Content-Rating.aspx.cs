@@ -47,6 +47,7 @@ public class uiContentRating : BasePages.BasePage
     private ContentRatingMain _business;
 
     List<ContentRatingMessage> graphMessages;
+    private const int _limitOfGraphMessages = 10;
 
     protected SortDirection _lastSortDirection;
 
@@ -284,7 +285,7 @@ public class uiContentRating : BasePages.BasePage
 
         if (this._isGridSorting)
         {
-            this._sortParams.SortDirection = (lastSortDirection).ToString();
+            this._sortParams.SortDirection = lastSortDirection.ToString();
             this._sortParams.SortExpression = _sortExpression;
         }
         else
@@ -489,7 +490,6 @@ public class uiContentRating : BasePages.BasePage
         PrepareParameters();
         ContentRatingMain business = new ContentRatingMain(_contentRatingParams, DataRequester.WebForm);
         // The charts show at most the first 10 rows, starting at row 0, in the current sort order.
-        int _limitOfGraphMessages = 10;
         graphMessages = (List<ContentRatingMessage>)business.GetData(_contentRatingParams.SortParams.SortExpression, 0, _limitOfGraphMessages);
     }
 
@@ -503,15 +503,15 @@ public class uiContentRating : BasePages.BasePage
         if (graphMessages == null)
             GetGraphData();
         int iCount = 0;
-        if (graphMessages.Count < 10)
+        if (graphMessages.Count < _limitOfGraphMessages)
             iCount = graphMessages.Count;
         else
-            iCount = 10;
+            iCount = _limitOfGraphMessages;
 
         // The arrays are fixed at 10 entries. Unused entries stay null for the bar labels and are
         // trimmed away before the pie slices are drawn.
-        string[] contentNames = new string[10];
-        string[] requestCounts = new string[10];
+        string[] contentNames = new string[_limitOfGraphMessages];
+        string[] requestCounts = new string[_limitOfGraphMessages];
 
         for (int i = 0; i < iCount; i++)
         {
@@ -534,7 +534,7 @@ public class uiContentRating : BasePages.BasePage
             myPane.Title.Text += ", Запросы.";
             PointPairList list = new PointPairList();
 
-            double[] values = new double[10];
+            double[] values = new double[_limitOfGraphMessages];
 
             for (int j = 0; j < iCount; j++)
             {
@@ -546,8 +546,8 @@ public class uiContentRating : BasePages.BasePage
 
             for (int i = iCount; i < 0; i++)
             {
-                list.Add(Convert.ToDouble(0), i);
-                values[i] = Convert.ToDouble(0);
+                list.Add(0, i);
+                values[i] = 0;
             }
 
             if (ddlTypeRep.SelectedIndex == 1)
@@ -572,7 +572,7 @@ public class uiContentRating : BasePages.BasePage
                 {
                     // The count is put in front of each pie label, for example "42 - News",
                     // because the legend is hidden.
-                    contentNames[j] = ((double)values[j]).ToString() + " - " + contentNames[j];
+                    contentNames[j] = values[j].ToString() + " - " + contentNames[j];
                 }
                 Array.Resize<string>(ref contentNames, iCount);
 

@@ -18,7 +18,7 @@ public partial class Logoff : System.Web.UI.Page, IRequiresSessionState
 	  // The user is logged off before the redirect, because Response.Redirect ends the request.
 	  TIIdentity.Logoff(true);
       
-		string url = (string)Request.Params["Redirect"];
+		string url = Request.Params["Redirect"];
 		// Only relative targets are accepted; anything else falls back to the default page.
 		if (url == null || !IsLocalUrl(url))
 			url = "~/Default.aspx";

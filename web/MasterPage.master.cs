@@ -234,7 +234,7 @@ public partial class MasterPage: System.Web.UI.MasterPage
     /// </summary>
     public TreeNode CreateTreeNode(XmlNode xmlNode)
     {
-        string idValue = (string)xmlNode.Attributes["id"].Value;
+        string idValue = xmlNode.Attributes["id"].Value;
         string Title;
         string sNavigateUrl = xmlNode.Attributes["ref"].Value;
         XmlAttribute imagerefAttribute = xmlNode.Attributes["imageRef"];
@@ -250,7 +250,7 @@ public partial class MasterPage: System.Web.UI.MasterPage
         }
         else
         {
-            Title = res.ToString();
+            Title = res;
         }
 
         tn = new TreeNode(
@@ -282,11 +282,11 @@ public partial class MasterPage: System.Web.UI.MasterPage
     {
         if (strMenuID != null)
         {
-            return (strMenuID == (string)xmlNode.Attributes["id"].Value);
+            return (strMenuID == xmlNode.Attributes["id"].Value);
         }
         else
         {
-            if (strPageName == (string)xmlNode.Attributes["ref"].Value) return true;
+            if (strPageName == xmlNode.Attributes["ref"].Value) return true;
         }
 
         return false;

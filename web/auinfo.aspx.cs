@@ -16,6 +16,6 @@ public partial class _auinfo : System.Web.UI.Page
         Master.Page.Title = TIIdentity.Current.TIServerName + " - " + Resources.tiportal.Admin_UserLogin;
         // The resource text is assigned as raw HTML without encoding, so any markup it holds
         // renders as tags.
-        txtAuPage.InnerHtml = Resources.tiportal.AuPage.ToString();
+        txtAuPage.InnerHtml = Resources.tiportal.AuPage;
     }
 }

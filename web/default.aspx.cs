@@ -16,6 +16,6 @@ public partial class _Default : System.Web.UI.Page
         // The tab title always leads with the server name, so tabs from several servers stay
         // distinguishable.
         Master.Page.Title = TIIdentity.Current.TIServerName + " - " + Resources.tiportal.MasterMenu_Root;
-        txtRootPage.InnerHtml = Resources.tiportal.RootPage.ToString(); 
+        txtRootPage.InnerHtml = Resources.tiportal.RootPage; 
     }
 }

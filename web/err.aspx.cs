@@ -16,6 +16,6 @@ public partial class Err : System.Web.UI.Page
         // The title is the server name, a spaced hyphen, then the error caption in the current UI
         // culture.
         Master.Page.Title = TIIdentity.Current.TIServerName + " - " + Resources.tiportal.MasterMenu_Error;
-        txtErrPage.InnerHtml = Resources.tiportal.Error.ToString();
+        txtErrPage.InnerHtml = Resources.tiportal.Error;
     }
 }

@@ -16,6 +16,6 @@ public partial class AgentDownload : System.Web.UI.Page
         Master.Page.Title = TIIdentity.Current.TIServerName + " - " + Resources.tiportal.MasterMenu_LoadAgent;
         // The whole page body comes from the AgDownload resource. Its HTML is not encoded, so
         // markup renders as tags.
-        txtDownloadPage.InnerHtml = Resources.tiportal.AgDownload.ToString();
+        txtDownloadPage.InnerHtml = Resources.tiportal.AgDownload;
     }
 }

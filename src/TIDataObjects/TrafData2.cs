@@ -327,7 +327,7 @@ namespace TIDataObjects
                 if (drs != null && drs.GetLength(0) > 0)
                 {
                     string[] arrFields = new string[] { "RxBytes", "TxBytes", "CacheBytes", "RxMailBytes", "TxMailBytes", "BillTraffic", "MoneyTraffic", "MoneyTime" };
-                    double[] arrVals = new double[8];
+                    double[] arrVals = new double[arrFields.Length];
                     foreach (DataRow dr in drs)
                     {
                         for (int i = 0; i < arrFields.Length; i++)

@@ -197,7 +197,7 @@ namespace TIPortal
             int iTotalPages = int.Parse(hfPages.Value);
             iActivePage++;
 
-            hfCurrPage.Value = (iActivePage).ToString();
+            hfCurrPage.Value = iActivePage.ToString();
             if (iActivePage > 0)
             {
                 btnStartG.Enabled = true;
@@ -233,7 +233,7 @@ namespace TIPortal
             int iTotalPages = int.Parse(hfPages.Value);
             iTotalPages--;
 
-            hfCurrPage.Value = (iTotalPages).ToString();
+            hfCurrPage.Value = iTotalPages.ToString();
 
             btnEndG.Enabled = false;
             btnNextG.Enabled = false;

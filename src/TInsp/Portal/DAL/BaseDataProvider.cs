@@ -176,7 +176,7 @@ namespace TInsp.Portal.DAL
                         if (SQLQuery.Substring(i, 6).ToUpper() == "\"GUID\"")
                     {
                         // Непосредственное обращение к полю GUID
-                        ret += ("\"_GUID_GUID\"");
+                        ret += "\"_GUID_GUID\"";
                         // skip already analyzed SQL text 
                         i = i + 6 - 1;
                     }

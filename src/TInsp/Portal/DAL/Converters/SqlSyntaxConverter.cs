@@ -82,8 +82,7 @@ namespace TInsp.Portal.DAL.Converters
         public static TrafInsp.APIDBExtType GetExternalDBType()
         {
             TrafInsp.ITrafInspAdmin tiService = TrafInsp.TIIdentity.Current.TIService();
-            TrafInsp.APIDBExtType extDBType = tiService.GetExtDBType();
-            return extDBType;
+            return tiService.GetExtDBType();
         }
 
         public static SqlSyntaxConverter GetConverter(DateTime dateStartPeriod, DateTime dateEndPeriod)

@@ -41,7 +41,8 @@ namespace TInsp.Portal.DAL.Converters
 
         public override string DateTimeToSqlString(DateTime datetime)
         {
-            string format = "yyyy-MM-dd HH:mm:ss"; ExternalDBType = TrafInsp.APIDBExtType.DBExtType_Noext;
+            string format = "yyyy-MM-dd HH:mm:ss";
+            ExternalDBType = TrafInsp.APIDBExtType.DBExtType_Noext;
 
 			if (IsGMTTimeInDB)
 			{
@@ -52,7 +53,7 @@ namespace TInsp.Portal.DAL.Converters
 
         public override string GetMaxFunc(string argument1, string argument2)
         {
-            return "Max" + "(" + argument1 + ", " + argument2 + ")";
+            return "Max(" + argument1 + ", " + argument2 + ")";
         }
 
         public override string GetMaxFunc()

@@ -26,7 +26,7 @@ namespace TInsp.Portal.Export.MSOffice.Xslt.Excel
 
         protected override string GetStyles()
         {
-            string templates = @"
+            return @"
         <Style ss:ID=""s21"">
           <Alignment ss:Horizontal=""Left"" ss:Vertical=""Bottom""/>
           <Borders>
@@ -62,8 +62,6 @@ namespace TInsp.Portal.Export.MSOffice.Xslt.Excel
           </Borders>
           <Font x:CharSet=""204"" x:Family=""Swiss"" ss:Bold=""1""/> <!--ss:Italic=""1""-->
         </Style>";
-    
-            return templates;
         }
 
 
