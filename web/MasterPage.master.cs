@@ -50,8 +50,6 @@ public partial class MasterPage: System.Web.UI.MasterPage
 
         if (TIIdentity.Current.IsAuth)
         {
-            Session currSess = TIAspNet.Session.Current;
-
             blUserE= true;
             blContractExists = TIIdentity.Current.IsTIUser();
 
@@ -59,11 +57,11 @@ public partial class MasterPage: System.Web.UI.MasterPage
             blAdmin = (TIIdentity.Current.PermLevel != APIPermLevel.NINJA);
             // if LoadSpam we don't consider NINJA user as a full-fledge administrator, 
             // even if we has TIAdmin permission
-            if(currSess["USpamLetters_Load"] != null && 
-                Convert.ToBoolean(currSess["USpamLetters_Load"]))
+            if(myTISession["USpamLetters_Load"] != null && 
+                Convert.ToBoolean(myTISession["USpamLetters_Load"]))
             {
-                currSess["USpamLetters_Load"] = false;
-                blAdmin = Convert.ToBoolean(currSess["USpamLetters_Admin"]);
+                myTISession["USpamLetters_Load"] = false;
+                blAdmin = Convert.ToBoolean(myTISession["USpamLetters_Admin"]);
                 blContractExists = true;  //any way we don't need a contract
             }
             
