@@ -44,6 +44,12 @@ namespace TInsp.Portal.DAL.DataProviders
             "time", "clientip", "smtprecv", "smtpsend", "rx", "tx",
             "rule", "action", "weigh", "tag", "messid"
         };
+        /// <summary>
+        /// What separates a sort term's field from its direction, and what may quote the field.
+        /// The whitelist and the ORDER BY builder read a term alike through these.
+        /// </summary>
+        private static readonly char[] _termSeparators = { ' ', '\t', '\r', '\n' };
+        private static readonly char[] _fieldQuotes = { '"', '[', ']', '`' };
         #endregion
         /// <summary>
         /// Targets the SMTP trace log unless the dates select the external database.
@@ -130,8 +136,8 @@ namespace TInsp.Portal.DAL.DataProviders
             string[] terms = sortExpression.Split(',');
             for (int i = 0; i < terms.Length; i++)
             {
-                string[] parts = terms[i].Split(new[] { ' ', '\t', '\r', '\n' }, StringSplitOptions.RemoveEmptyEntries);
-                if (string.Equals(parts[0].Trim('"', '[', ']', '`'), "rule", StringComparison.OrdinalIgnoreCase))
+                string[] parts = terms[i].Split(_termSeparators, StringSplitOptions.RemoveEmptyEntries);
+                if (string.Equals(parts[0].Trim(_fieldQuotes), "rule", StringComparison.OrdinalIgnoreCase))
                 {
                     terms[i] = _converter.GetOpeningBracket() + "rule" + _converter.GetClosingBracket() + (parts.Length == 2 ? " " + parts[1] : "");
                 }
@@ -151,7 +157,7 @@ namespace TInsp.Portal.DAL.DataProviders
             }
             foreach (string term in sortExpression.Split(','))
             {
-                string[] parts = term.Split(new[] { ' ', '\t', '\r', '\n' }, StringSplitOptions.RemoveEmptyEntries);
+                string[] parts = term.Split(_termSeparators, StringSplitOptions.RemoveEmptyEntries);
                 if (parts.Length < 1 || parts.Length > 2)
                 {
                     return false;
@@ -164,7 +170,7 @@ namespace TInsp.Portal.DAL.DataProviders
                 }
                 // Quotes, brackets and backticks are stripped only for the lookup. The original
                 // text is what goes into the query.
-                string field = parts[0].Trim('"', '[', ']', '`');
+                string field = parts[0].Trim(_fieldQuotes);
                 if (!_sortableFields.Contains(field, StringComparer.OrdinalIgnoreCase))
                 {
                     return false;
